@@ -4,10 +4,8 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using Alligator;
-using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Kernels;
 using Accord.Neuro;
-using Accord.Neuro.Learning;
 using Accord.Math;
 
 namespace Alligator

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Management;
 using Accord.Neuro;
 using Ionic.Zip;
-using Accord.Math.Decompositions;
 using Accord.Statistics.Analysis;
 using Accord.MachineLearning.VectorMachines;
 using Accord.Statistics.Kernels;

@@ -1,10 +1,6 @@
 using Accord.MachineLearning;
-using Accord.MachineLearning.Boosting;
-using Accord.MachineLearning.Boosting.Learners;
 using Accord.MachineLearning.VectorMachines;
-using Accord.MachineLearning.VectorMachines.Learning;
 using Accord.Neuro;
-using Accord.Neuro.Learning;
 using Accord.Statistics.Kernels;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;

@@ -1,12 +1,9 @@
 using Accord.Statistics.Analysis;
 using Accord.MachineLearning;
-using DotNetMatrix;
-using ML;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Raman_new;
 using MathNet.Numerics;
 
 namespace Alligator

@@ -1,5 +1,3 @@
-using Accord.MachineLearning.Structures;
-using Accord.Neuro.Learning;
 using Accord.Statistics.Analysis;
 using System;
 

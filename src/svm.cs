@@ -4,9 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using Alligator;
-using Accord.Statistics.Models.Regression.Linear;
 using Accord.Statistics.Kernels;
-using Accord.MachineLearning.VectorMachines.Learning;
 using Accord.MachineLearning.VectorMachines;
 using Accord.Math;
 
