@@ -1742,6 +1742,7 @@ namespace Alligator
             spec.mn = serie.Mn;
             spec.sw = serie.Sw;
             spec.ew = serie.Ew;
+            spec.wi = (serie.Ew - serie.Sw) / (serie.Nw - 1);
             spec.fileid = serie.Name;
             spec.fileinfo = serie.Description;
             spec.xUnit = serie.xUnit;
