@@ -441,7 +441,8 @@ namespace Alligator
             w.ProgressChanged += new ProgressChangedEventHandler(worker41_ProgressChanged);
             w.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker41_RunWorkerCompleted);
             // Returns at once. Results arrive through the worker41 event handlers, not through
-            // this return value.
+            // this return value; running stays true until the worker has finished.
+            running = true;
             w.RunWorkerAsync(spc);
             return 0;
         }

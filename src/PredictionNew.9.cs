@@ -108,7 +108,7 @@ namespace Alligator
 							}
 							else
 							{
-								iXLWorksheet = xLWorkbook.Worksheets.ElementAt(k + 2);
+								iXLWorksheet = xLWorkbook.Worksheets.ElementAt(k + 1);
 							}
 							iXLWorksheet.Cell(1, i * 5 + 1).Value = "To predict:";
 							iXLWorksheet.Cell(1, i * 5 + 3).Value = "Ref:";
@@ -300,7 +300,8 @@ namespace Alligator
 						{
 							Console.Out.WriteLine("pretreat:   " + scatt[k] + " " + der[k, 0] + " " + der[k, 1] + " " + der[k, 2] + " " + der[k, 3] + " " + der[k, 4] + " " + signal[k] + " " + mscmean[k] + " " + emscmean[k] + " " + num3 + " ");
 						}
-						array4 = pretreat(array6, 1, num2, scatt[k], der[k, 0], der[k, 1], der[k, 2], der[k, 3], der[k, 4], signal[k], mscmean[k], emscmean[k], ww[k], num3);
+						// A copy, since pretreat may hand back its input and array6 is reused for the library below.
+						array4 = pretreat((float[])array6.Clone(), 1, num2, scatt[k], der[k, 0], der[k, 1], der[k, 2], der[k, 3], der[k, 4], signal[k], mscmean[k], emscmean[k], ww[k], num3);
 						if (debug)
 						{
 							Console.Out.WriteLine("2");

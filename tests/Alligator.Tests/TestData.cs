@@ -17,7 +17,7 @@ namespace Alligator.Tests
 
         public static Serie MakeSerie(float[][] spectra, float[][] labs, params string[] constituents)
         {
-            var serie = new Serie { Name = "serie", Nw = spectra[0].Length, Sw = Sw, Ew = Sw + 2 * (spectra[0].Length - 1), xUnit = "nm", yUnit = "log(1/R)" };
+            var serie = new Serie { Name = "serie", Description = "test series", Nw = spectra[0].Length, Sw = Sw, Ew = Sw + 2 * (spectra[0].Length - 1), xUnit = "nm", yUnit = "log(1/R)" };
             for (int c = 0; c < constituents.Length; c++)
                 serie.constituents.Add(new Constituent(c, constituents[c], "%", true, false));
             for (int i = 0; i < spectra.Length; i++)

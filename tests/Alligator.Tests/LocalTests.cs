@@ -1,0 +1,104 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Threading;
+using ClosedXML.Excel;
+using Xunit;
+
+namespace Alligator.Tests
+{
+    public class LocalTests
+    {
+        const int LibrarySize = 16;
+
+        static float[] LibrarySpectrum(int m)
+        {
+            var s = new float[TestData.Nw];
+            double b = Math.Sin(m * 1.3), c = Math.Cos(m * 0.7);
+            for (int i = 0; i < s.Length; i++) s[i] = (float)(1 + 0.2 * b * i + c * Math.Exp(-(i - 5) * (i - 5) / 4.0) + 0.01 * m);
+            return s;
+        }
+
+        static float LabValue(int m) { return (float)(10 + 2 * Math.Sin(m * 1.3) + 3 * Math.Cos(m * 0.7)); }
+
+        /// <summary>
+        /// Writes the library where the LOCAL model names it (its Source, below the model file's folder,
+        /// which is the root here) and converts the model.
+        /// </summary>
+        static PredictionNew MakeLocal(int outlierPasses, int badSample, string logdir = null)
+        {
+            var spectra = new float[LibrarySize][];
+            var labs = new float[LibrarySize][];
+            for (int m = 0; m < LibrarySize; m++) { spectra[m] = LibrarySpectrum(m); labs[m] = new[] { LabValue(m) + (m == badSample ? 8f : 0f) }; }
+            string dir = Path.Combine(Path.GetTempPath(), "alligator-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            Alligator.SerializeObject(Path.Combine(dir, "library.spectra"), TestData.MakeSerie(spectra, labs, "Starch"));
+            var model = new LOCALModel
+            {
+                Name = "Starch", Source = (dir + "/library").TrimStart('/').Replace('/', '\\'), Database = "library", Nw = TestData.Nw, Eqa_nw = TestData.Nw,
+                Sw = TestData.Sw, Ew = TestData.Ew, Rf = 1, Mean = 10, Slope_adjustment = 1, Bias_adjustment = 0,
+                SelectionRule = 1, OutlierPasses = outlierPasses, TOutlier = 1.5, HOutlier = 100,
+                FStartFactor = 1, FStopFactor = 3, SubType = "PLS", Der = new int[5]
+            };
+            model.submodels.Add(new LOCALSubmodel { Selected = true, NoSamples = 10, Startfactor = 3, Stopfactor = 3 });
+            Alligator.localoutput = logdir != null;
+            Alligator.log_dir = logdir ?? "";
+            PredictionNew p = Alligator.LOCALModels2nmdl(new ObservableCollection<LOCALModel> { model });
+            Alligator.localoutput = false;
+            Assert.True(p != null, Alligator.errormessage);
+            p.PrepareSTD();
+            return p;
+        }
+
+        static void Run(PredictionNew p, Spectra unknowns)
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            Assert.Equal(0, p.calculateLOCAL(unknowns));
+            for (int t = 0; t < 600 && p.running; t++) Thread.Sleep(100);
+            Assert.False(p.running);
+        }
+
+        [Fact]
+        public void LocalPredictsEachUnknownFromItsNearestLibrarySamples()
+        {
+            PredictionNew p = MakeLocal(0, -1);
+            float[] between = new float[TestData.Nw];
+            for (int i = 0; i < between.Length; i++) between[i] = (LibrarySpectrum(3)[i] + LibrarySpectrum(9)[i]) / 2;
+
+            Run(p, TestData.MakeSpectra(LibrarySpectrum(4), between));
+
+            Assert.Equal(LabValue(4), p.l_erg[0][0][0], 1);
+            Assert.Equal((LabValue(3) + LabValue(9)) / 2, p.l_erg[1][0][0], 0);
+            Assert.StartsWith("S", p.l_Neighbor[0][0][0]);
+            Assert.NotEqual("S5", p.l_Neighbor[0][0][0]);
+            Assert.True(p.l_H[0][0][0] > 0 && p.l_nH[0][0][0] >= 0);
+
+            p.running = false;
+            Assert.Equal(0, p.predict(LibrarySpectrum(4), TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 3));
+            for (int t = 0; t < 600 && p.running; t++) Thread.Sleep(100);
+            Assert.Equal(LabValue(4), p.l_erg[0][0][0], 1);
+        }
+
+        [Fact]
+        public void OutlierPassesDropAFarOffLibrarySampleAndTheWorkbookListsIt()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "alligator-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            PredictionNew p = MakeLocal(2, 5, dir);
+
+            Run(p, TestData.MakeSpectra(LibrarySpectrum(4), LibrarySpectrum(7)));
+
+            Assert.Equal(LabValue(4), p.l_erg[0][0][0], 1);
+            string[] files = Directory.GetFiles(dir, "*LOCAL_detailed_output_*.xlsx");
+            Assert.Single(files);
+            using (var book = new XLWorkbook(files[0]))
+            {
+                // The sheet of the first constituent: the first unknown's outliers are listed below their
+                // heading, after the ten selected samples.
+                var sheet = book.Worksheet(2);
+                Assert.Equal("Outlier samples:", sheet.Cell(26, 1).GetString());
+                Assert.Equal("S6", sheet.Cell(27, 1).GetString());
+            }
+        }
+    }
+}
