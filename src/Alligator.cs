@@ -759,7 +759,10 @@ namespace Alligator
                 }
                 else
                 {
-                    // no calibration model
+                    // no calibration model; the set's grid is handed on for the spectrum checks
+                    nmdl.sw[i] = plsmodels.ElementAt<PLSModel>(i).Sw;
+                    nmdl.ew[i] = plsmodels.ElementAt<PLSModel>(i).Ew;
+                    nmdl.nw[i] = plsmodels.ElementAt<PLSModel>(i).Nw;
                     nmdl.eqaformular[i] = plsmodels.ElementAt<PLSModel>(i).Description;
                     nmdl.fact[i] = 1;
                     nmdl.factor[i] = 1;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Threading;
 using Xunit;
@@ -28,6 +29,19 @@ namespace Alligator.Tests
             Assert.Equal(40f, rows[0][5], 3);
             Assert.Equal(100f, rows[0][6], 3);
             Assert.Equal(999.999f, rows[0][7], 3);
+        }
+
+        [Fact]
+        public void EquationConstituentIsComputedFromTheConstituentsBeforeIt()
+        {
+            var equation = new PLSModel { Name = "Ratio", Eqa_nw = 0, Description = "Protein * 2 + 1", Nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew };
+            PredictionNew p = Alligator.Models2nmdl(new ObservableCollection<PLSModel> { PlsTests.MakePlsModel("Protein"), equation });
+            float[] s = TestData.Spectrum(1, 0.1f);
+
+            Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 1));
+
+            Assert.Equal(PlsTests.Expected(s, 1), p.results[0], 3);
+            Assert.Equal(PlsTests.Expected(s, 1) * 2 + 1, p.results[1], 3);
         }
 
         [Theory]
