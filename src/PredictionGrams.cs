@@ -1265,6 +1265,8 @@ namespace Alligator
                 spcss.nw1 = (int)((dc - spcss.sw) / spcss.wi);
                 spcss.l_spect = new float[1,spcss.nw];
                 spcss.yUnit = dyUnit;
+                // predict takes no x unit: the spectrum is taken on the calibration's x axis.
+                spcss.xUnit = xUnit;
                 for (int i = 0; i < spcss.nw; i++)
                 {
                     spcss.l_spect[0,i]=spect[i];
