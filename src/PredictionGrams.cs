@@ -1206,9 +1206,20 @@ namespace Alligator
 
             return a;
         }
+        /// <summary>
+        /// Draws the text that printOut parked in epsonout on the page, one line below the other.
+        /// </summary>
         static private void PrintReceiptPage(object sender, PrintPageEventArgs e)
         {
-            return;
+            using (System.Drawing.Font font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 9))
+            {
+                float y = e.MarginBounds.Top;
+                foreach (string line in epsonout.Split('\n'))
+                {
+                    e.Graphics.DrawString(line.TrimEnd('\r'), font, System.Drawing.Brushes.Black, e.MarginBounds.Left, y);
+                    y += font.GetHeight(e.Graphics);
+                }
+            }
         }
         public int predict(float[] spect, int wave, float sw, float ew,  string yUnit)
         {
