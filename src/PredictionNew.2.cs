@@ -365,9 +365,8 @@ namespace Alligator
                                 erg1 = erg1 + (dt1[dp[aa][i] - 1] / dt2[dndp[aa][i] - 1] * bs[aa][i][0]);
                             }
                         }
-                        // logValue is indexed by the sample, not the parameter. The result is
-                        // raised to the tenth power.
-                        if (logValue[sk]) erg1 = (float)Math.Pow((double)erg1, 10);
+                        // The result is raised to the tenth power.
+                        if (logValue[aa]) erg1 = (float)Math.Pow((double)erg1, 10);
 
                         // Slope correction pivots around eqa_mean, so the mean maps to itself.
                         // Example: slope 1.1, mean 50, result 60 gives 66 - 5 = 61, and bias is

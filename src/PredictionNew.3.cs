@@ -68,6 +68,10 @@ namespace Alligator
                 spec.l_spect = new float[1, spec.nw];
                 spec.xUnit = xUnit;
                 spec.yUnit = yUnit;
+                // The spectrum's serial number is what checksnmn compares with the model's and the
+                // transfer model's instruments.
+                spec.mn = sn;
+                spec.sn = sn;
                 //translates spectrum to float[1,spec.nw] array
                 for (int i = 0; i < spec.nw; i++)
                 {

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.ObjectModel;
+using Xunit;
+
+namespace Alligator.Tests
+{
+    public class PredictionTests
+    {
+        static float[] Curved(float scale = 1, float offset = 0, float slope = 0, float extra = 0)
+        {
+            var s = new float[TestData.Nw];
+            for (int i = 0; i < s.Length; i++)
+                s[i] = scale * (float)(1 + 0.1 * i + 0.05 * i * i + 0.3 * Math.Sin(i)) + offset + slope * i + extra * (float)Math.Cos(i);
+            return s;
+        }
+
+        static float Predict(PredictionNew p, float[] s, int type = 1)
+        {
+            Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", type));
+            return p.results[0];
+        }
+
+        [Fact]
+        public void MlrPredictsFromItsTermsForOneSpectrumAndASet()
+        {
+            var model = new MLRModel { Name = "Fat", Nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew, Mean = 4, B0 = 1.5f, Slope_adjustment = 1, Bias_adjustment = 0.2, Der = new int[5] };
+            model.terms.Add(new MLRTerm { Dp = 3, Wl = 1004, B = 2, Mean = 1, Sd = 0.5f });
+            model.terms.Add(new MLRTerm { Dp = 8, Wl = 1014, B = -1, Mean = 2, Sd = 0 });
+            PredictionNew p = Alligator.MLRModels2nmdl(new ObservableCollection<MLRModel> { model });
+            float[] s1 = Curved(), s2 = Curved(1.2f);
+            Func<float[], float> expected = s => 1.5f + (s[2] - 1) * 2 - (s[7] - 2) + 0.2f;
+
+            Assert.Equal(expected(s1), Predict(p, s1, 2), 4);
+            Assert.Equal((s1[2] - 1) * (s1[2] - 1) / 0.25f / 2, p.gHs[0], 4);
+
+            p.PrepareSTD();
+            Assert.Equal(0, p.calculateMLR(TestData.MakeSpectra(s1, s2)));
+            Assert.Equal(expected(s2), p.l_erg[1][0][0], 4);
+        }
+
+        [Fact]
+        public void PcaDistanceGrowsWithTheDistanceFromTheModel()
+        {
+            var model = new PCAModel { Name = "Grain", Nw = TestData.Nw, Eqa_nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew, Rf = 1, Der = new int[5],
+                                       XMean = TestData.Points(Curved()), XSd = new double[TestData.Nw], Oi = new byte[TestData.Nw] };
+            for (int f = 0; f < 2; f++)
+            {
+                var weights = new double[TestData.Nw];
+                for (int k = 0; k < weights.Length; k++) weights[k] = f == 0 ? 1 / Math.Sqrt(TestData.Nw) : (k < 5 ? 1 : -1) / Math.Sqrt(TestData.Nw);
+                model.factors.Add(new PCAFactor { Eigenvalue = 0.5, Weights = weights, Selected = f == 1 });
+            }
+            PredictionNew p = Alligator.PCAModel2nmdl(model);
+
+            p.predict(Curved(1, 0.1f), TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 6);
+            float near = p.gHs[0];
+            p.predict(Curved(1, 0.5f), TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 6);
+            Assert.Equal(0.01 * 10 / 0.5, near, 4);
+            Assert.True(p.gHs[0] > near);
+
+            p.PrepareSTD();
+            Assert.Equal(0, p.calculatePCA(TestData.MakeSpectra(Curved(1, 0.1f), Curved(1, 0.5f))));
+            Assert.Equal(near, p.l_H[0][0][0], 4);
+            Assert.Equal(0.25 * 10 / 0.5, p.l_H[1][0][0], 4);
+        }
+
+        /// <summary>A PLS model whose second factor weights inner points only, with the given pretreatment.</summary>
+        static PredictionNew Pretreated(int scatter, int[] der)
+        {
+            PLSModel m = PlsTests.MakePlsModel("Protein");
+            m.factors[1].B = new float[] { 0, 0, 1, 0, -2, 0, 3, 0, 0, 0 };
+            m.Scatter = scatter;
+            m.Der = der;
+            m.Mscmean = Curved();
+            m.Emscmean = Curved(0, 0, 0, 1);
+            return Alligator.Models2nmdl(new ObservableCollection<PLSModel> { m });
+        }
+
+        [Theory]
+        [InlineData(2, "scale")]          // SNV: divided by the standard deviation
+        [InlineData(102, "offset")]       // SNV, centred
+        [InlineData(1, "scale")]          // SNV, then detrend
+        [InlineData(3, "baseline")]       // detrend
+        [InlineData(4, "msc")]            // MSC on the model's mean spectrum
+        [InlineData(5, "emsc")]           // EMSC on the model's mean spectrum and its interferent
+        public void ScatterCorrectionMakesThePredictionBlindToWhatItCorrects(int scatter, string change)
+        {
+            PredictionNew p = Pretreated(scatter, new int[5]);
+            float[] changed = change == "scale" ? Curved(2) : change == "offset" ? Curved(1.5f, 0.7f) : change == "baseline" ? Curved(1, 0.3f, 0.05f)
+                            : change == "msc" ? Curved(2, 0.3f) : Curved(1.5f, 0.2f, 0, 0.4f);
+
+            float reference = Predict(p, Curved());
+            Assert.Equal(reference, Predict(p, changed), 3);
+            Assert.NotEqual(Predict(Pretreated(0, new int[5]), Curved()), Predict(Pretreated(0, new int[5]), changed), 3);
+        }
+
+        [Theory]
+        [InlineData(1, 1, 2, 1, 1)]       // gap derivative
+        [InlineData(2, 1, 1, 1, 0)]       // Norris derivative
+        [InlineData(3, 1, 2, 2, 2)]       // Savitzky-Golay first derivative
+        public void DerivativesMakeThePredictionBlindToAnOffset(int method, int order, int gap, int window, int polynomial)
+        {
+            PredictionNew p = Pretreated(0, new[] { method, order, gap, window, polynomial });
+
+            float reference = Predict(p, Curved());
+            Assert.Equal(reference, Predict(p, Curved(1, 0.7f)), 3);
+            Assert.NotEqual(3 * 2 - 10 + 0.5f, reference, 3);
+        }
+
+        [Fact]
+        public void TransferModelStandardizesSpectraOfItsSourceInstrument()
+        {
+            PLSModel m = PlsTests.MakePlsModel("Protein");
+            m.Mn = "M1";
+            PredictionNew p = Alligator.Models2nmdl(new ObservableCollection<PLSModel> { m });
+            var t = new TModel { Name = "S7 to M1", Sn = "S7", Mn = "M1", Nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew, Ns = 2,
+                                 Bias = new double[TestData.Nw], Slope = new double[TestData.Nw], Sq = new double[TestData.Nw] };
+            for (int k = 0; k < TestData.Nw; k++) { t.Bias[k] = 0.1; t.Slope[k] = 1.1; }
+            Assert.Equal("S7 to M1", Alligator.TModel2Nmdl(t, p, 0));
+            float[] s = Curved(), standardized = Curved(1.1f, 0.1f);
+
+            Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", "S7", "S7 to M1", 1));
+            Assert.Equal(PlsTests.Expected(standardized, 1), p.results[0], 3);
+
+            Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", "M1", "", 1));
+            Assert.Equal(PlsTests.Expected(s, 1), p.results[0], 3);
+            Assert.Equal(-11, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", "S7", "", 1));
+            Assert.Equal(-13, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", "S8", "S7 to M1", 1));
+            p.mns = "M2";
+            Assert.Equal(-12, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", "S7", "S7 to M1", 1));
+        }
+
+        [Fact]
+        public void PredictRejectsBadInputAndSpectraThatDoNotFitTheModel()
+        {
+            PredictionNew p = Alligator.Models2nmdl(new ObservableCollection<PLSModel> { PlsTests.MakePlsModel("Protein") });
+            float[] s = Curved();
+
+            Assert.Equal(-101, p.predict(s, 0, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 1));
+            Assert.Equal(-102, p.predict(s, TestData.Nw, 1000, 1000.5f, "nm", "log(1/R)", 1));
+            Assert.Equal(-103, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 0));
+            Assert.Equal(-104, p.predict(s, 11, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 1));
+            Assert.Equal(-10, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "cm-1", "log(1/R)", 1));
+            Assert.Equal(-11, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "reflectance", 1));
+            Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "absorbance", 1));
+            Assert.Equal(-2, p.predict(s, TestData.Nw, 1004, 1022, "nm", "log(1/R)", 1));
+            Assert.Equal(-2, p.predict(s, 5, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 1));
+        }
+    }
+}
