@@ -25,7 +25,7 @@ namespace Alligator.Tests
         /// Writes the library where the LOCAL model names it (its Source, below the model file's folder,
         /// which is the root here) and converts the model.
         /// </summary>
-        static PredictionNew MakeLocal(int outlierPasses, int badSample, string logdir = null)
+        static PredictionNew MakeLocal(int outlierPasses, int badSample, string logdir = null, string subtype = "PLS")
         {
             var spectra = new float[LibrarySize][];
             var labs = new float[LibrarySize][];
@@ -38,7 +38,7 @@ namespace Alligator.Tests
                 Name = "Starch", Source = (dir + "/library").TrimStart('/').Replace('/', '\\'), Database = "library", Nw = TestData.Nw, Eqa_nw = TestData.Nw,
                 Sw = TestData.Sw, Ew = TestData.Ew, Rf = 1, Mean = 10, Slope_adjustment = 1, Bias_adjustment = 0,
                 SelectionRule = 1, OutlierPasses = outlierPasses, TOutlier = 1.5, HOutlier = 100,
-                FStartFactor = 1, FStopFactor = 3, SubType = "PLS", Der = new int[5]
+                FStartFactor = 1, FStopFactor = 3, SubType = subtype, Der = new int[5]
             };
             model.submodels.Add(new LOCALSubmodel { Selected = true, NoSamples = 10, Startfactor = 3, Stopfactor = 3 });
             Alligator.localoutput = logdir != null;
@@ -77,6 +77,11 @@ namespace Alligator.Tests
             Assert.Equal(0, p.predict(LibrarySpectrum(4), TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 3));
             for (int t = 0; t < 600 && p.running; t++) Thread.Sleep(100);
             Assert.Equal(LabValue(4), p.l_erg[0][0][0], 1);
+
+            // Modified PLS scales each residual column by its standard deviation for the weights.
+            PredictionNew modified = MakeLocal(0, -1, null, "mPLS");
+            Run(modified, TestData.MakeSpectra(LibrarySpectrum(4), between));
+            Assert.Equal(LabValue(4), modified.l_erg[0][0][0], 1);
         }
 
         [Fact]
