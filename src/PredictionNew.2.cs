@@ -755,9 +755,7 @@ namespace Alligator
                                 }
                             }
                             double ss = 0;
-                            // The sum stops one short of NumberOfOutputs but is divided by the
-                            // full NumberOfOutputs.
-                            for (int j = 0; j < l_pca[m][k].NumberOfOutputs - 1; j++)
+                            for (int j = 0; j < l_pca[m][k].NumberOfOutputs; j++)
                             {
                                 ss = ss + erg1[j] * erg1[j] / l_pca[m][k].Eigenvalues[j];
                             }

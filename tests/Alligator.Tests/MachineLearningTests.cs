@@ -127,29 +127,40 @@ namespace Alligator.Tests
         }
 
         [Fact]
-        public void DaPcaTakesTheClassWithTheSmallestDistance()
+        public void DaPcaTakesTheClassWithTheSmallestDistanceOverAllKeptComponents()
         {
+            // Two components: a flat one and an alternating one; the classes differ only along the second.
+            double[] flat = new double[TestData.Nw], alternating = new double[TestData.Nw];
+            for (int k = 0; k < TestData.Nw; k++)
+            {
+                flat[k] = 1 / Math.Sqrt(TestData.Nw);
+                alternating[k] = (k % 2 == 0 ? 1 : -1) / Math.Sqrt(TestData.Nw);
+            }
+            Func<double, double, float[]> along = (a, b) =>
+            {
+                float[] s = TestData.Spectrum(1, 0.1f);
+                for (int k = 0; k < TestData.Nw; k++) s[k] += (float)(a * flat[k] + b * alternating[k]);
+                return s;
+            };
             DAModel model = MakeDaModel("PCA");
             model.l_pca = new List<PrincipalComponentAnalysis>();
-            foreach (float offset in new[] { 1f, 2f })
-            {
-                var component = new double[TestData.Nw];
-                for (int k = 0; k < TestData.Nw; k++) component[k] = 1 / Math.Sqrt(TestData.Nw);
+            foreach (double shift in new[] { 0.0, 1.0 })
                 model.l_pca.Add(new PrincipalComponentAnalysis
                 {
-                    Means = TestData.Points(TestData.Spectrum(offset, 0.1f)), ComponentVectors = new[] { component, component },
+                    Means = TestData.Points(along(0, shift)), ComponentVectors = new[] { flat, alternating },
                     Eigenvalues = new[] { 0.5, 0.1 }, NumberOfOutputs = 2
                 });
-            }
             PredictionNew p = Alligator.DAModels2nmdl(new ObservableCollection<DAModel> { model });
 
             p.PrepareSTD();
-            Assert.Equal(0, p.calculateDA(TestData.MakeSpectra(TestData.Spectrum(1.3f, 0.1f), TestData.Spectrum(2.2f, 0.1f))));
-            Assert.Equal(0f, p.l_erg[0][0][0]);
-            Assert.Equal("Wheat", p.l_Neighbor[0][0][0]);
-            Assert.Equal(1f, p.l_erg[1][0][0]);
-            // Distance to class 0 of the second spectrum: score 1.2·√10 squared over eigenvalue 0.5, halved.
-            Assert.Equal(1.44 * 10 / 0.5 / 2, p.l_H[1][0][0], 3);
+            Assert.Equal(0, p.calculateDA(TestData.MakeSpectra(along(0.1, 0.9), along(0, 0.2))));
+            // Mean of score² / eigenvalue over both components: scores (0.1, 0.9) and (0.1, -0.1).
+            Assert.Equal((0.01 / 0.5 + 0.81 / 0.1) / 2, p.l_H[0][0][0], 3);
+            Assert.Equal((0.01 / 0.5 + 0.01 / 0.1) / 2, p.l_H[0][0][1], 3);
+            Assert.Equal(1f, p.l_erg[0][0][0]);
+            Assert.Equal("Barley", p.l_Neighbor[0][0][0]);
+            Assert.Equal(0f, p.l_erg[1][0][0]);
+            Assert.Equal("Wheat", p.l_Neighbor[1][0][0]);
         }
     }
 }
