@@ -421,12 +421,12 @@ namespace Alligator
             if (debug) Console.Out.WriteLine("calculate PLSIQ");
             try
             {
-                float[] spectra = new float[spc.nw];
                 l_erg = new float[spc.ns][];
                 l_H = new float[spc.ns][];
 
                 for (int i = 0; i < spc.ns; i++)//loop number of spectra in the Spectra
                 {
+                    float[] spectra = new float[spc.nw];
                     for (int j = 0; j < spc.nw; j++)
                     {
                         spectra[j] = spc.l_spect[i, j];
@@ -1103,6 +1103,10 @@ namespace Alligator
                     }
                     else if (value == ofa[15])//nH
                     {
+                        for (int i = 0; i < l_erg[0].Length; i++)
+                        {
+                            if (!printerflag) a += separator + linefeed;
+                        }
                     }
                     else if (value == ofa[16])//Concentration, gH an nH
                     {
@@ -1128,6 +1132,7 @@ namespace Alligator
                                 a += consts[i].Name + ":" + separator + l_erg[0][i].ToString("F" + consts[i].Decimals.ToString()) + " " + consts[i].Unit + linefeed;
                                 a += consts[i].Name + "-gH:" + separator + l_H[0][i].ToString("F" + HDecimals.ToString()) + linefeed;
                             }
+                            if (!printerflag) a += separator + linefeed;
                         }
                     }
                     else if (value == ofa[17])//gH

@@ -55,6 +55,13 @@ namespace Alligator.Tests
             Assert.Equal(Protein(coarse), p.results[0], 3);
             Assert.Equal(Distance(coarse), p.Ms[0], 3);
 
+            // So is each spectrum of a set on that finer grid.
+            Serie fineSet = TestData.MakeSerie(new[] { fine, fine.Select(v => v + 1).ToArray() }, null);
+            fineSet.Ew = TestData.Ew;
+            Assert.Equal(0, p.calculate(Alligator.Serie2spc(fineSet)));
+            Assert.Equal(Protein(coarse), p.l_erg[0][0], 3);
+            Assert.Equal(Protein(coarse.Select(v => v + 1).ToArray()), p.l_erg[1][0], 3);
+
             Assert.Equal(0, p.UnLoadCal());
             Assert.Equal(-1, p.calculate(TestData.MakeSpectra(s1, s2)));
         }

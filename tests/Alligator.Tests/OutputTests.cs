@@ -68,8 +68,12 @@ namespace Alligator.Tests
             string row = p.createOutput("wheat", "harvest///Lot: 7", format, Product(), false, false);
             string[] lines = row.Split('\n');
             Assert.Equal("Sample name,Lot,Product code,Protein,Protein-gH,Protein-nH,Fat,Fat-gH,Fat-nH", lines[0]);
-            Assert.Equal("wheat,7,G1," + p.l_erg[0][0].ToString("F2") + " %," + p.l_H[0][0].ToString("F2") + "," + p.l_erg[0][1].ToString("F1") + " g/kg," + p.l_H[0][1].ToString("F2"), lines[1]);
+            Assert.Equal("wheat,7,G1," + p.l_erg[0][0].ToString("F2") + " %," + p.l_H[0][0].ToString("F2") + ",," + p.l_erg[0][1].ToString("F1") + " g/kg," + p.l_H[0][1].ToString("F2") + ",", lines[1]);
             Assert.Equal(row.Substring(row.IndexOf('\n') + 1), p.createOutput("wheat", "harvest///Lot: 7", format, Product(), true, false));
+            format.Sequence = "Prediction - Constituent 1..n;Prediction - nH 1..n;Prediction - gH 1..n";
+            string[][] cells = p.createOutput("wheat", "", format, Product(), false, false).Split('\n').Select(l => l.Split(',')).ToArray();
+            Assert.Equal(new[] { "Protein", "Fat", "Protein-nH", "Fat-nH", "Protein-gH", "Fat-gH" }, cells[0]);
+            Assert.Equal(new[] { p.l_erg[0][0].ToString("F2") + " %", p.l_erg[0][1].ToString("F1") + " g/kg", "", "", p.l_H[0][0].ToString("F2"), p.l_H[0][1].ToString("F2") }, cells[1]);
 
             format.Orientation = 2;
             format.Sequence = "Sample - Sample name;User defined field 1;Prediction - Constituent 1..n";
