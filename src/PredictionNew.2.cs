@@ -365,8 +365,8 @@ namespace Alligator
                                 erg1 = erg1 + (dt1[dp[aa][i] - 1] / dt2[dndp[aa][i] - 1] * bs[aa][i][0]);
                             }
                         }
-                        // The result is raised to the tenth power.
-                        if (logValue[aa]) erg1 = (float)Math.Pow((double)erg1, 10);
+                        // A log10-transformed y variable is taken back from the log: 10 ^ result.
+                        if (logValue[aa]) erg1 = (float)Math.Pow(10, (double)erg1);
 
                         // Slope correction pivots around eqa_mean, so the mean maps to itself.
                         // Example: slope 1.1, mean 50, result 60 gives 66 - 5 = 61, and bias is

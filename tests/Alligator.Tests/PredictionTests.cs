@@ -26,12 +26,15 @@ namespace Alligator.Tests
             var model = new MLRModel { Name = "Fat", Nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew, Mean = 4, B0 = 1.5f, Slope_adjustment = 1, Bias_adjustment = 0.2, Der = new int[5] };
             model.terms.Add(new MLRTerm { Dp = 3, Wl = 1004, B = 2, Mean = 1, Sd = 0.5f });
             model.terms.Add(new MLRTerm { Dp = 8, Wl = 1014, B = -1, Mean = 2, Sd = 0 });
-            PredictionNew p = Alligator.MLRModels2nmdl(new ObservableCollection<MLRModel> { model });
+            var logModel = new MLRModel { Name = "Ash", Nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew, Mean = 0, B0 = 0.2f, Slope_adjustment = 2, Bias_adjustment = 0.5, LogValue = true, Der = new int[5] };
+            logModel.terms.Add(new MLRTerm { Dp = 3, Wl = 1004, B = 0.5f, Mean = 1, Sd = 0.5f });
+            PredictionNew p = Alligator.MLRModels2nmdl(new ObservableCollection<MLRModel> { model, logModel });
             float[] s1 = Curved(), s2 = Curved(1.2f);
             Func<float[], float> expected = s => 1.5f + (s[2] - 1) * 2 - (s[7] - 2) + 0.2f;
 
             Assert.Equal(expected(s1), Predict(p, s1, 2), 4);
             Assert.Equal((s1[2] - 1) * (s1[2] - 1) / 0.25f / 2, p.gHs[0], 4);
+            Assert.Equal(2 * Math.Pow(10, 0.2 + (s1[2] - 1) * 0.5) + 0.5, p.results[1], 3);
 
             p.PrepareSTD();
             Assert.Equal(0, p.calculateMLR(TestData.MakeSpectra(s1, s2)));
