@@ -213,7 +213,7 @@ namespace Alligator
         [XmlElement("Data_points_in_model")]
         public byte[] Oi { get { return _oi; } set { _oi = value; } }
         public string[] Variables { get; set; }
-        public string variables { get { return String.Join(", ", Variables); } } //comma delimited for results
+        public string variables { get { return String.Join(", ", Variables ?? new string[0]); } } //comma delimited for results
 
         public string Alligator_version { get; set; }
         private static int nw;
@@ -227,6 +227,6 @@ namespace Alligator
         public ObservableCollection<PCASample> samples = new ObservableCollection<PCASample>();
         #endregion
         public ANNModel() { }
-        public ANNModel(int nnw) { nw = nnw; }
+        public ANNModel(int nnw) { nw = nnw; _mscmean = new float[nw]; _emscmean = new float[nw]; _xmean = new double[nw]; _xsd = new double[nw]; _oi = new byte[nw]; }
     }
 }

@@ -1873,7 +1873,7 @@ namespace Alligator
                                 {
                                     mem.Seek(0, System.IO.SeekOrigin.Begin); obj = serializer.Deserialize(mem);
                                     }
-                                catch (Exception) { mem.Seek(0, System.IO.SeekOrigin.Begin); obj = Accord.IO.Serializer.Load<ModelSet>(mem, Accord.IO.SerializerCompression.None); }
+                                catch (Exception) { mem.Seek(0, System.IO.SeekOrigin.Begin); obj = Accord.IO.Serializer.Load<ModelSet>(mem, new ModelBinder(), Accord.IO.SerializerCompression.None); }
                                 finally { mem.Close(); }
                             }
                             else if (e.FileName.ToLower().EndsWith("spectra"))
@@ -1887,7 +1887,7 @@ namespace Alligator
                                     }
                                 catch (Exception)
                                 {
-                                    mem.Seek(0, System.IO.SeekOrigin.Begin); obj = Accord.IO.Serializer.Load<Serie>(mem, Accord.IO.SerializerCompression.None);
+                                    mem.Seek(0, System.IO.SeekOrigin.Begin); obj = Accord.IO.Serializer.Load<Serie>(mem, new ModelBinder(), Accord.IO.SerializerCompression.None);
                                 }
                                 finally { mem.Close(); }
                             }

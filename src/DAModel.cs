@@ -139,7 +139,7 @@ namespace Alligator
         public byte[] Oi { get => _oi; set => _oi = value; }
 
         public string[] Variables { get; set; }
-        public string variables { get { return String.Join(", ", Variables); } }
+        public string variables { get { return String.Join(", ", Variables ?? new string[0]); } }
         public string Type { get { return "DA"; } set { } }
         public string SubType { get; set; }
         public string Alligator_version { get; set; }
@@ -150,7 +150,12 @@ namespace Alligator
         public System.Collections.ObjectModel.ObservableCollection<PCASample> samples = new System.Collections.ObjectModel.ObservableCollection<PCASample>();
 
         public DAModel() { }
-        public DAModel(int nnw) { nw = nnw; }
+        public DAModel(int nnw)
+        {
+            nw = nnw;
+            _mscmean = new float[nw]; _emscmean = new float[nw]; _mscmean2 = new float[nw]; _emscmean2 = new float[nw]; _oi = new byte[nw];
+            _mean = new double[nw]; _sd = new double[nw]; _xmean = new double[nw]; _xsd = new double[nw];
+        }
 
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;

@@ -482,7 +482,7 @@ namespace Alligator
         { 
             get
             {
-                return string.Join(", ", Variables);
+                return string.Join(", ", Variables ?? new string[0]);
             }
             
         }
@@ -498,11 +498,11 @@ namespace Alligator
         public LOCALModel(int nnw)
         {
             nw = nnw;
+            _mscmean = new float[nw]; _emscmean = new float[nw]; _xmean = new double[nw]; _oi = new byte[nw];
         }
-        public LOCALModel(int nns, int nnw)
+        public LOCALModel(int nns, int nnw) : this(nnw)
         {
             ns = nns;
-            nw = nnw;
         }
 
         [field:NonSerialized]

@@ -38,7 +38,7 @@ namespace Alligator
                 if (value != selected)
                 {
                     selected = value;
-                    NotifyPropertyChanged("Seleted");
+                    NotifyPropertyChanged("Selected");
                 }
             }
         }

@@ -402,6 +402,8 @@ namespace Alligator
         public MLRModel(int nnw)
         {
             nw = nnw;
+            _mscmean = new float[nw]; _emscmean = new float[nw]; _mscmean2 = new float[nw]; _emscmean2 = new float[nw];
+            _xmean = new double[nw]; _oi = new byte[nw];
         }
         public string Type 
         { 
@@ -416,7 +418,7 @@ namespace Alligator
         {
             get
             {
-                return string.Join(", ", Variables);
+                return string.Join(", ", Variables ?? new string[0]);
             }
         }
         public string Alligator_version

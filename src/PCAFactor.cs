@@ -34,7 +34,7 @@ namespace Alligator
         public ObservableCollection<PCASample> samples = new ObservableCollection<PCASample>();
 
         public PCAFactor() { }
-        public PCAFactor(int nnw) { nw = nnw; }
+        public PCAFactor(int nnw) { nw = nnw; _xmean = new double[nw]; _weights = new double[nw]; _loadings = new double[nw]; }
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
         public void NotifyPropertyChanged(string propName)

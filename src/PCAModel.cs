@@ -120,7 +120,12 @@ namespace Alligator
         [System.Xml.Serialization.XmlElement("Factors_in_PCA_model")]
         public System.Collections.ObjectModel.ObservableCollection<PCAFactor> factors = new System.Collections.ObjectModel.ObservableCollection<PCAFactor>();
         public PCAModel() { }
-        public PCAModel(int nnw) { nw = nnw; }
+        public PCAModel(int nnw)
+        {
+            nw = nnw;
+            _mscmean = new float[nw]; _emscmean = new float[nw]; _oi = new byte[nw];
+            _mean = new double[nw]; _sd = new double[nw]; _xmean = new double[nw]; _xsd = new double[nw];
+        }
         public string Type { get { return "PCA"; } set { } }
         public string Alligator_version { get; set; }
 

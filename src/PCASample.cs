@@ -35,7 +35,7 @@ namespace Alligator
 
         public PCASample() { }
 
-        public PCASample(int nnc) { nc = nnc; }
+        public PCASample(int nnc) { nc = nnc; _labs = new double[nc]; _cons = new string[nc]; }
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
         public void NotifyPropertyChanged(string propName = "")

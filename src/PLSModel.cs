@@ -34,6 +34,8 @@ namespace Alligator
         public PLSModel(int nnw)
         {
             nw = nnw;            
+            _mscmean = new float[nw]; _emscmean = new float[nw]; _mscmean2 = new float[nw]; _emscmean2 = new float[nw];
+            _xmean = new double[nw]; _oi = new byte[nw]; _rpls_w = new double[nw];
         }
 
         public string UID { get; set; }
@@ -418,7 +420,7 @@ namespace Alligator
         {
             get
             {
-                return string.Join(", ", Variables);
+                return string.Join(", ", Variables ?? new string[0]);
 
             }
         }
@@ -669,6 +671,7 @@ namespace Alligator
         public PLSFactor(int nnw)
         {
             nw = nnw;
+            _b = new float[nw]; _scores = new double[nw]; _weights = new double[nw]; _loadings = new double[nw];
         }
         [XmlElement(ElementName = "No_of_factor")]
         public int Fac { get; set; }
@@ -765,7 +768,7 @@ namespace Alligator
                 if (value != selected)
                 {
                     selected = value;
-                    NotifyPropertyChanged("Seleted");
+                    NotifyPropertyChanged("Selected");
                 }
             }
         }
@@ -800,6 +803,7 @@ namespace Alligator
         public PLSFactorBs(int nnw)
         {
             nw = nnw;
+            _b = new float[nw];
         }
         public float[] B
         {

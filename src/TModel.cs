@@ -98,7 +98,11 @@ namespace Alligator
         public double[] R2 { get => _r2;set => _r2 = value; }
 
         public TModel() { }
-        public TModel(int nnc, int nnw) { nc = nnc; nw = nnw; }
+        public TModel(int nnc, int nnw)
+        {
+            nc = nnc; nw = nnw;
+            _bias = new double[nw]; _slope = new double[nw]; _sq = new double[nw]; _r2 = new double[nw]; _pds = new double[nw, nc];
+        }
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
         public void NotifyPropertyChanged(string propName)

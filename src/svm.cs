@@ -325,7 +325,7 @@ namespace Alligator
         [XmlElement("Data_points_in_model")]
         public byte[] Oi { get { return _oi; } set { _oi = value; } }
         public string[] Variables { get; set; }
-        public string variables { get { return String.Join(", ", Variables); } }
+        public string variables { get { return String.Join(", ", Variables ?? new string[0]); } }
         public string Alligator_version { get; set; }
         private static int nw;
         private int[] _der = new int[5]; private float[] _mscmean = new float[nw]; private float[] _emscmean = new float[nw]; 
@@ -339,7 +339,7 @@ namespace Alligator
         public ObservableCollection<SVMSubmodel> submodels = new ObservableCollection<SVMSubmodel>();
         #endregion
         public SVMModel() { }
-        public SVMModel(int nnw) { nw = nnw; }
+        public SVMModel(int nnw) { nw = nnw; _mscmean = new float[nw]; _emscmean = new float[nw]; _xmean = new double[nw]; _xsd = new double[nw]; _oi = new byte[nw]; }
     }
 
     [Serializable]

@@ -103,10 +103,10 @@ namespace Accord.IO
 
     public static class Serializer
     {
-        /// <summary>Reads an object written by the binary formatter.</summary>
-        public static T Load<T>(System.IO.Stream stream, SerializerCompression compression)
+        /// <summary>Reads an object written by the binary formatter, with the types that the binder lets through.</summary>
+        public static T Load<T>(System.IO.Stream stream, System.Runtime.Serialization.SerializationBinder binder, SerializerCompression compression)
         {
-            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = binder };
             return (T)formatter.Deserialize(stream);
         }
     }
