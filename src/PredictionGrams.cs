@@ -214,7 +214,7 @@ namespace Alligator
                 // The spectrum must start at or before sw and end at or after ew, within 0.01. It
                 // must also have at least nw points and a spacing no wider than wi.
                 if ((spc.sw < spc.ew && ((spc.sw - sw) > 0.01 || (spc.ew - ew) < (-0.01))) || (spc.sw > spc.ew && ((spc.sw - sw) < (-0.01) || (spc.ew - ew) > 0.01)) || (spc.nw < nw || spc.wi / wi > 1)) return -2;
-                if ((spc.sw < spc.ew && ((sw - spc.sw) < (-0.1) || (spc.ew - ew) < (-0.1))) || (spc.sw > spc.ew && ((spc.nw - sw) < (-0.1) || (ew - spc.ew) > 0.1)) || (spc.nw < nw || spc.wi - wi > 0.01)) return -2;
+                if ((spc.sw < spc.ew && ((sw - spc.sw) < (-0.1) || (spc.ew - ew) < (-0.1))) || (spc.sw > spc.ew && ((spc.sw - sw) < (-0.1) || (ew - spc.ew) < (-0.1))) || (spc.nw < nw || spc.wi - wi > 0.01)) return -2;
                 return 0;
 
             }
@@ -351,6 +351,9 @@ namespace Alligator
                     if (debug) Console.Out.WriteLine("ReadCal: " + errornumber.ToString());
                     if (errornumber > 0) { return -1 * errornumber; }
                     errornumber = GetCalInfo(i + 1, out dbStart, out dbEnd, out dbInterVal, sbName, sbUnit);
+                    // A unit code 0 comes back as an empty string, which stands for code 0 below.
+                    if (sbName.Length == 0) sbName.Append('\0');
+                    if (sbUnit.Length == 0) sbUnit.Append('\0');
                     if (debug) Console.Out.WriteLine("GetCalInfo: " + errornumber.ToString() + " " +
                             dbStart.ToString() + "-" + dbEnd.ToString() + ", " + dbInterVal.ToString() +
                             " x:" + (int)sbName[0] + " y:" + (int)sbUnit[0]);
@@ -476,13 +479,13 @@ namespace Alligator
                         data[j] = (double)(spectra[j]);
                     }
                     short dwFileType = 0;
-                    if (yUnit == "absorption") dwFileType = 2; //normalized Absorbance
+                    if (yUnit == "absorbance") dwFileType = 2; //normalized Absorbance
                     else if (yUnit == "counts") dwFileType = 4; //Intensity
                     else if (yUnit == "log(1/R)") dwFileType = 10; //log(1/R)
                     else if (yUnit == "intensity") dwFileType = 12; //inentsity
                     else if (yUnit == "energy") dwFileType = 14; //energy
-                    else if (yUnit == "transmission") dwFileType = 128;
-                    else if (yUnit == "reflection") dwFileType = 129;
+                    else if (yUnit == "transmittance") dwFileType = 128;
+                    else if (yUnit == "reflectance") dwFileType = 129;
 
                     // The spectrum is handed to native memory once, and every calibration is then
                     // predicted against it.
@@ -526,9 +529,9 @@ namespace Alligator
                             if(zeroing && dbprop<0) dbprop = 0.0000001f;
                             l_erg[i][j] = (float)dbprop;
                             GetItemSize("distance");
-                            // Only one distance value is copied, and it is read at index k.
+                            // Only one distance value is copied, into index 0.
                             CopyItem(dstConc, "distance", 1);
-                            l_H[i][j] = (float)dstConc[k];
+                            l_H[i][j] = (float)dstConc[0];
                         }
                     }
                 }

@@ -79,6 +79,13 @@ namespace Alligator.Tests
             Assert.Equal(-11, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, "reflectance"));
             Assert.Equal(0, p.predict(s, TestData.Nw, TestData.Sw, TestData.Ew, 1010, "log(1/R)"));
             Assert.Equal(Protein(s), p.results[0], 4);
+
+            // A descending spectrum against a descending grid: it must start at or above sw and end at or below ew.
+            p.sw = TestData.Ew; p.ew = TestData.Sw; p.wi = -2;
+            Func<float, int, Spectra> descending = (start, n) => new Spectra { sw = start, ew = start - 2 * (n - 1), nw = n, wi = -2, xUnit = "nm", yUnit = "log(1/R)" };
+            Assert.Equal(0, p.checknireqa(descending(TestData.Ew, TestData.Nw)));
+            Assert.Equal(0, p.checknireqa(descending(TestData.Ew + 2, TestData.Nw + 2)));
+            Assert.Equal(-2, p.checknireqa(descending(TestData.Ew - 2, TestData.Nw)));
         }
 
         [Fact]
