@@ -1127,7 +1127,7 @@ namespace Alligator
                 }
                 if (i > 0 && localmodels.ElementAt<LOCALModel>(i).RepeatSet == localmodels.ElementAt<LOCALModel>(i - 1).RepeatSet)
                 {
-                    nmdl.rserie[i] = null;
+                    nmdl.rserie[i] = nmdl.rserie[i - 1];
                 }
                 else
                 {

@@ -90,9 +90,10 @@ namespace Alligator
                         }
                         else if ((Math.Abs(sws - sw[z]) < 0.01) && (Math.Abs(ew[z] - ews) < 0.01) && (Math.Abs(wi[z] - wis) < 0.01))
                         {
-                            // Trimming is recomputed only when an end differs by at least one
-                            // model step. Otherwise preskip and postskip keep whatever values the
-                            // fields already hold.
+                            // Trimming is computed only when an end differs by at least one model
+                            // step. Otherwise nothing is trimmed.
+                            preskip = 0;
+                            postskip = 0;
                             if ((Math.Abs(spc.ew - ew[z]) >= (float)wi[z]) || (Math.Abs(sw[z] - spc.sw) >= (float)wi[z]))
                             {
                                 // With a descending axis (sw > ew) the differences flip sign.
@@ -117,9 +118,8 @@ namespace Alligator
                                 ssw = sw[z];
                                 sew = ew[z];
                             }
-                            // stdspc is given specta and the trimmed length cnw, not the shifted
-                            // copy in spect.
-                            spect = stdspc(specta, cnw);
+                            // stdspc is given the trimmed copy in spect when points were dropped.
+                            spect = stdspc((preskip + postskip) != 0 ? spect : specta, cnw);
                         }
                     }
                     else
@@ -779,7 +779,7 @@ namespace Alligator
                         // Example: "A->1->2" gives ["A", "", "1", "", "2"], so the numbers sit at
                         // indices 2 and 4.
                         string[] temp1 = neig[m][k].Split("->".ToCharArray());
-                        if (temp1.Length > 3 && neig[m][k].LastIndexOf("->") == neig[m][k].IndexOf("->"))
+                        if (temp1.Length > 2 && neig[m][k].LastIndexOf("->") == neig[m][k].IndexOf("->"))
                         {
                             // short.Parse throws on a non-numeric field, and nothing here catches
                             // it.

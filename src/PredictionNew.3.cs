@@ -46,7 +46,7 @@ namespace Alligator
                 // Start and end must be at least 1 unit apart. The order of sw and ew is not
                 // checked here.
                 if (Math.Abs(sw - ew) < 1) { errormessage = "distance first wavelength and last wavelength < 1"; errormessage2 = "distance first wavelength and last wavelength < 1"; Console.WriteLine(errormessage); return -102; }
-                if (type == 0) { errormessage = "no proper type of model specified"; errormessage2 = "no proper type of model specified"; Console.WriteLine(errormessage);  return -103; }
+                if (type < 1 || type > 6) { errormessage = "no proper type of model specified"; errormessage2 = "no proper type of model specified"; Console.WriteLine(errormessage);  return -103; }
                 // The spectrum may be longer than wave. Only the first wave values are copied into
                 // l_spect.
                 if (spect.Length < wave) { errormessage = "spectrum shorter than no of datappints specified"; errormessage2 = "spectrum shorter than no of datappints specified"; Console.WriteLine(errormessage); return -104; }
@@ -200,11 +200,11 @@ namespace Alligator
             }
             catch (Exception e)
             {
-                // An exception is only written to the console. It is not passed on, so the caller
-                // sees -1 or the last value of success.
+                // An exception is only written to the console. It is not passed on; the caller
+                // sees -1.
                 Console.WriteLine(e.Message + "\n" + e.StackTrace);
+                success = -1;
             }
-            // Stays -1 if an exception was caught before any check or calculation set it.
             return success;
         }
         #region ShuntingYardandIFCLASSES

@@ -129,9 +129,10 @@ namespace Alligator
     double[,] b = new double[n, n];
     double[,] a1 = new double[n, 2 * n];
     x = 0;
-    // The threshold is absolute and is not scaled by the matrix size. For example, a 2x2 matrix
-    // whose best remaining pivot is 0.005 counts as singular.
-    eps = 0.01;
+    // The threshold is relative to the largest entry, so a matrix of small values is not judged
+    // singular. For example, a 2x2 matrix with entries up to 10 counts as singular when its best
+    // remaining pivot is below 1e-11.
+    eps = 1e-12 * a.Cast<double>().Max(v => Math.Abs(v));
     for (i = 0; i < n; i++)
     for (j = 0; j < n; j++)
     {
@@ -395,11 +396,11 @@ namespace Alligator
     }
     for (int iw = minpos2 + 1; iw < minpos1; iw++)
     {
-    mspect[iw] = mspect[minpos2] + (float)(iw + 1 - minpos2) / (float)(minpos1 - minpos2) * (mspect[minpos1] - mspect[minpos2]);
+    mspect[iw] = mspect[minpos2] + (float)(iw - minpos2) / (float)(minpos1 - minpos2) * (mspect[minpos1] - mspect[minpos2]);
     }
     for (int iw = minpos1 + 1; iw < maxpos2; iw++)
     {
-    mspect[iw] = mspect[minpos1] + (float)(iw + 1 - minpos1) / (float)(maxpos2 - minpos1) * (mspect[maxpos2] - mspect[minpos1]);
+    mspect[iw] = mspect[minpos1] + (float)(iw - minpos1) / (float)(maxpos2 - minpos1) * (mspect[maxpos2] - mspect[minpos1]);
     }
     for (int iw = 0; iw < wave; iw++)
     a[iw] = spect[iw] - mspect[iw];

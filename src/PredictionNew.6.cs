@@ -664,8 +664,7 @@ namespace Alligator
                 case 3:
 
 
-                    postoffset = postoffset + (3 * m);
-                    for (j = preoffset; j < number - Loffset - (3 * m); j++)
+                    for (j = preoffset; j < number - postoffset - (3 * m); j++)
                     {
                         // The divisor is 3 raised to the power 3m, so 27 when m = 1.
                         Y1[j] = (float)((Double)(X[3 * m + j] - 3 * X[2 * m + j] + 3 * X[m + j] - X[j]) / Math.Pow(3, 3 * m));
@@ -677,7 +676,7 @@ namespace Alligator
                 case 4:
 
                     preoffset = preoffset + (4 * m);
-                    for (j = preoffset; j < number - Loffset - (4 * m); j++)
+                    for (j = preoffset; j < number - postoffset - (4 * m); j++)
                     {
                         // The divisor here is 4 raised to the power m, so 4 when m = 1, unlike the
                         // other orders.

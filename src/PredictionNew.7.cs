@@ -56,7 +56,7 @@ namespace Alligator
                 }
                 // Half-width of the window. With an odd count such as 5 coefficients it is 2 and
                 // the window is centred. With an even count the last coefficient is never used.
-                int filterOffset = c.Length / 2;
+                int filterOffset = (c.Length - 1) / 2;
 
                 for (int i = filterOffset; i < wave - filterOffset; i++)
                 {
@@ -102,11 +102,11 @@ namespace Alligator
                 }
 
                 k = 2;
-                // Here the t-th step gives c[m+t] = m+1-t. For m = o = 2 the full table is [0, -1,
+                // Here the t-th step gives c[m+t] = o+1-t. For m = o = 2 the full table is [0, -1,
                 // -2, 2, 1].
                 for (int i = nr + 1; i < nr + nl + 1; i++)
                 {
-                    c[i] = i - k + 1;
+                    c[i] = nr + nl + 1 - i;
                     k = k + 2;
                 }
 
@@ -948,9 +948,8 @@ namespace Alligator
             {
                 double[] H2sumi = new double[factors];
                 double H2sum = 0;
-                // Factor 0 is skipped, so gHs[i][0] stays 0, while the divisor still counts it as
-                // j+1.
-                for (int j = 1; j < factors; j++)
+                // gHs[i][j] averages factors 0..j over their count j+1.
+                for (int j = 0; j < factors; j++)
                 {
                     H2sumi[j] = H2sumi[j] + Hfinal[i][j] * Hfinal[i][j] / consfac[j];
                     H2sum = H2sum + H2sumi[j];
@@ -970,14 +969,14 @@ namespace Alligator
                 // 100000 is the starting distance and is returned if no candidate qualifies.
                 double Hsum2 = 100000;
                 int nindex = 0;
-                for (int j = 1; j < factors; j++)
+                for (int j = 0; j < factors; j++)
                 {
                     Hsum2 = 100000;
                     nindex = 0;
                     for (int l = 0; l < inputs.GetLength(0); l++)
                     {
                         double Hnsum = 0;
-                        for (int k = 0; k < j; k++)
+                        for (int k = 0; k <= j; k++)
                         {
                             Hnsum = Hnsum + (Hfinal[i][k] - Hfinalt[l][k]) * (Hfinal[i][k] - Hfinalt[l][k]) / consfac[k];
                         }

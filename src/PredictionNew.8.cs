@@ -86,9 +86,9 @@ namespace Alligator
             {
                 double[] HTr = new double[(int)factors];
                 double sumgH = 0;
-                // Factor 0 is skipped, so gHs[i][0] stays 0. Each entry is the running sum divided
-                // by j + 1, so with j = 2 and terms 0.4 and 0.8 it holds 1.2 / 3 = 0.4.
-                for (int j = 1; j < (int)factors; j++)
+                // Each entry is the running sum over factors 0..j divided by j + 1, so with j = 2
+                // and terms 0.4, 0.8 and 0.3 it holds 1.5 / 3 = 0.5.
+                for (int j = 0; j < (int)factors; j++)
                 {
                     HTr[j] = HTr[j] + Trn[i][j] * Trn[i][j] / svr[j];
                     sumgH = sumgH + HTr[j];
@@ -109,15 +109,15 @@ namespace Alligator
             {
                 double minni = 100000;
                 int poss = 0;
-                for (int j = 1; j < factors; j++)
+                for (int j = 0; j < factors; j++)
                 {
                     minni = 100000;
                     poss = 0;
                     for (int i = 0; i < (int)inputs.GetLength(0); i++)
                     {
                         double priem = 0;
-                        // Only the first j factors are summed, but the divisor is j + 1.
-                        for (int l = 0; l < j; l++)
+                        // Factors 0..j are summed, and the divisor is their count j + 1.
+                        for (int l = 0; l <= j; l++)
                         {
                             priem = priem + (Trn[k][l] - Prd[i][l]) * (Trn[k][l] - Prd[i][l]) / svr[l];
                         }

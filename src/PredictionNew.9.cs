@@ -35,11 +35,10 @@ namespace Alligator
 				IXLWorksheet iXLWorksheet = null;
 				if (b_DetailedLOCALOutput)
 				{
-					// With no log directory, the path is built as the literal "%TEMP%" folder
-					// name. SaveAs does not expand environment variables.
+					// With no log directory, the workbook goes to the temp folder.
 					if (logdir == "")
 					{
-						logdir = "%TEMP%";
+						logdir = System.IO.Path.GetTempPath();
 					}
 					xLWorkbook = new XLWorkbook();
 					iXLWorksheet = xLWorkbook.Worksheets.Add("Summary");
@@ -214,9 +213,11 @@ namespace Alligator
 								throw new Exception("Math treatment of pretreated DB '" + spectra2.fileid + "' is: " + spectra2.fileinfo.Substring(12) + "\r\n\r\nIt does not fit to model settings: " + der[k, 0] + "," + der[k, 1] + "," + der[k, 2] + "," + der[k, 3] + "," + der[k, 4] + "n\n");
 							}
 						}
-						if (rserie[k] != null)
+						// A constituent without a repeat series has none; one that shares the
+						// previous constituent's series was handed the same one.
+						serie = rserie[k];
+						if (serie != null)
 						{
-							serie = rserie[k];
 							array5 = new float[serie.Ns, serie.Nw];
 						}
 						if (debug)
@@ -344,7 +345,7 @@ namespace Alligator
 						// the range with its two gaps. For example, nw=700, preoffset=0,
 						// postoffset=0, rf=2 gives num6=350.
 						int num6 = 0;
-						for (int z = 0; z < nw[k]; z++)
+						for (int z = preoffset; z < nw[k]; z++)
 						{
 							if ((z - preoffset) % rf[k] == 0 && z < nw[k] - postoffset)
 							{
@@ -463,7 +464,7 @@ namespace Alligator
 							}
 							else
 							{
-								for (int ae = 0; ae < num7; ae++)
+								for (int ae = 0; ae < num6; ae++)
 								{
 									if (sw + (float)(ae * rf[k] + preoffset) * wi >= (float)range[k][0] && sw + (float)(ae * rf[k] + preoffset) * wi <= (float)range[k][5] && (!(sw + (float)(ae * rf[k] + preoffset) * wi > (float)range[k][1]) || !(sw + (float)(ae * rf[k] + preoffset) * wi < (float)range[k][2])) && (!(sw + (float)(ae * rf[k] + preoffset) * wi > (float)range[k][3]) || !(sw + (float)(ae * rf[k] + preoffset) * wi < (float)range[k][4])))
 									{
@@ -542,7 +543,7 @@ namespace Alligator
 						double[][] array12 = new double[NoSamples[k]][];
 						double[][] array13 = null;
 						double[][] array14 = null;
-						for (int ag = 0; ag < NoSamples[k]; ag++)
+						for (int ag = 0; ag < list2.Count; ag++)
 						{
 							array11[ag] = list2.ElementAt(ag).Inn;
 							array12[ag] = new double[1];
@@ -629,10 +630,9 @@ namespace Alligator
 							}
 							text = text + "outlier " + (ao + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
 							bool flag3 = false;
-							// The first pass takes exactly NoSamples[k] neighbours. This indexes
-							// past the end of list2 when the library has fewer samples with lab
-							// data. Later passes take at most what is left after removals.
-							num4 = ((ao != 0) ? Math.Min(NoSamples[k], list2.Count) : NoSamples[k]);
+							// Each pass takes NoSamples[k] neighbours, or all that are left when the
+							// library has fewer samples with lab data or removals took some.
+							num4 = Math.Min(NoSamples[k], list2.Count);
 							List<int> list3 = new List<int>();
 							double[][] array16 = new double[1][];
 							array16[0] = new double[num6];

@@ -674,7 +674,7 @@ namespace Alligator
                         return -11;
                     }
                 }
-                else
+                // The range and transfer-model checks apply to equivalent unit names as well.
                 {               
                     // If input datapoints are higher or lower than range of model return -2
                     if (spc.sw < spc.ew && (spc.sw - this.sw[i] > 0.01 || spc.ew - this.ew[i] < -0.01) || spc.sw > spc.ew && (spc.sw - this.sw[i] < -0.01 || spc.ew - this.ew[i] > 0.01) || spc.nw < this.nw[i] || (spc.wi / this.wi[i]) > 1)
@@ -698,9 +698,9 @@ namespace Alligator
                         }
                         else
                         {
-                            // Both sides of this || are identical, so the message is set only for
-                            // an ascending axis; every path of this else returns -1.
-                            if ((spc.sw < spc.ew && (this.sws - this.sw[i] < 0.01 && this.ews - this.ew[i] > 0.01)) || (spc.sw < spc.ew && (this.sws - this.sw[i] < 0.01 && this.ews - this.ew[i] > 0.01)))
+                            // The message is set when the standardization range covers the model
+                            // range, ascending or descending; every path of this else returns -1.
+                            if ((spc.sw < spc.ew && (this.sws - this.sw[i] < 0.01 && this.ews - this.ew[i] > 0.01)) || (spc.sw > spc.ew && (this.sws - this.sw[i] > -0.01 && this.ews - this.ew[i] < 0.01)))
                             {
                                 this.errormessage = "transfer model does not match spectrum (data points, range)";
                                 return -1;
@@ -724,7 +724,7 @@ namespace Alligator
 
                 // Mismatched detector-change positions are rejected unless the model has no break
                 // and the spectrum's break lies before the model start.
-                if (spc.nw1 > 0 && spc.nw1 != this.nw1[i] && (spc.sw + spc.nw1 * spc.wi) != (this.sw[i] + this.nw1[i] * this.wi[i]))
+                if (spc.nw1 > 0 && spc.nw1 != this.nw1[i] && Math.Abs((spc.sw + spc.nw1 * spc.wi) - (this.sw[i] + this.nw1[i] * this.wi[i])) >= 0.01)
                 {
                     if (this.nw1[i] == 0 && spc.sw + spc.nw1 * spc.wi < this.sw[i])
                     {
@@ -753,7 +753,7 @@ namespace Alligator
 
             // Four cases: identical grid; same interval but wider range (trim); same range at a
             // finer interval (spline); wider range at a finer interval (spline). Any other
-            // combination returns the spectrum untouched, as an all-zero array.
+            // combination throws, since the spectrum cannot be standardized.
             if (Math.Abs(this.sws - swj) < 0.01 && Math.Abs(ewj - this.ews) < 0.01 && (Math.Abs(wij - this.wis) < 0.01))
             {
                 // Wave range and resolution match modelstandard                
@@ -905,7 +905,9 @@ namespace Alligator
                     sew = this.ews;
                     swi = this.wis;
                 }
+                else throw new Exception("transfer model does not match spectrum (data points, range)");
             }
+            else throw new Exception("transfer model does not match spectrum (data points, range)");
 
 
             dd.specta = specta;
@@ -1190,9 +1192,9 @@ namespace Alligator
             catch (Exception e)
             {
                 Console.Out.WriteLine(e.Message + "\n" + e.StackTrace);
+                // Returns null on failure, and the caller then fails when it indexes the result.
+                specttemp = null;
             }
-            // Returns specttemp, so after an exception part way through, the result is whatever
-            // the last completed step produced.
             return specttemp;
         }
 
@@ -1290,11 +1292,11 @@ namespace Alligator
                             {
                                 AlligatorLarger012540 = true;
                             }
-                            else if (int.Parse(version[2]) > 5)
+                            else if (int.Parse(version[1]) == 12 && int.Parse(version[2]) > 5)
                             {
                                 AlligatorLarger012540 = true;
                             }
-                            else if (int.Parse(version[3]) > 40)
+                            else if (int.Parse(version[1]) == 12 && int.Parse(version[2]) == 5 && int.Parse(version[3]) > 40)
                             {
                                 AlligatorLarger012540 = true;
                             }
@@ -1528,16 +1530,14 @@ namespace Alligator
                             try
                             {
                                 erg = (float)this.SY_Execute(equa);
+                                erg = (erg * this.slope[j]) - (this.eqa_mean[j] * (this.slope[j] - 1));
+                                erg += this.bias[j];
                             }
                             catch (Exception)
                             {
-                                // A failing equation yields 999.999, which then passes through
-                                // slope and bias like any other result.
+                                // A failing equation yields 999.999, which is stored as it is.
                                 erg = (float)999.999;
                             }
-
-                            erg = (erg * this.slope[j]) - (this.eqa_mean[j] * (this.slope[j] - 1));
-                            erg += this.bias[j];
 
                             if (this.zeroing == true && erg < 0)
                                 erg = (float)0.0000001;

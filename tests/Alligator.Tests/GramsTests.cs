@@ -5,6 +5,8 @@ using Xunit;
 
 namespace Alligator.Tests
 {
+    // The native library keeps one loaded calibration set for the process, so these tests do not run in parallel with OutputTests.
+    [Collection("pls_lv")]
     public class GramsTests
     {
         static readonly double[] Vector = { 0.5, 0, 0, 0, 0, 0, 0, 0, 0, 1 };

@@ -100,7 +100,7 @@ namespace Alligator.Tests
             return new DAModel
             {
                 Name = "Grain", SubType = subtype, Nw = TestData.Nw, Eqa_nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew,
-                Rf = 1, Der = new int[5], d3array = bounds, Substitution = "Wheat->W->0\nBarley->B->1"
+                Rf = 1, Der = new int[5], d3array = bounds, Substitution = "Wheat->0\nBarley->B->1"
             };
         }
 

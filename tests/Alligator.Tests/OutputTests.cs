@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Alligator.Tests
 {
+    [Collection("pls_lv")]
     public class OutputTests
     {
         static readonly float[] Sample = TestData.Spectrum(1.5f, 0.1f);
