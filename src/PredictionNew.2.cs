@@ -776,21 +776,22 @@ namespace Alligator
                     for (int k = 0; k < neig[m].Length; k++)
                     {
                         // Splitting on both '-' and '>' turns each "->" into an empty piece.
-                        // Example: "A->1->2" gives ["A", "", "1", "", "2"], so the numbers sit at
-                        // indices 2 and 4.
+                        // Example: "A->1->2" gives ["A", "", "1", "", "2"]. The class number is
+                        // the text after the last "->" and the name the text before the first,
+                        // so a name may hold a '-'.
                         string[] temp1 = neig[m][k].Split("->".ToCharArray());
                         if (temp1.Length > 2 && neig[m][k].LastIndexOf("->") == neig[m][k].IndexOf("->"))
                         {
                             // short.Parse throws on a non-numeric field, and nothing here catches
                             // it.
-                            if (numin == short.Parse(temp1[2]))
+                            if (numin == short.Parse(neig[m][k].Substring(neig[m][k].LastIndexOf("->") + 2)))
                             {
-                                l_Neighbor[i][m][0] = temp1[0];
+                                l_Neighbor[i][m][0] = neig[m][k].Substring(0, neig[m][k].IndexOf("->"));
                             }
                         }
-                        else if (temp1.Length > 3 && numin == short.Parse(temp1[4]))
+                        else if (temp1.Length > 3 && numin == short.Parse(neig[m][k].Substring(neig[m][k].LastIndexOf("->") + 2)))
                         {
-                            l_Neighbor[i][m][0] = temp1[0];
+                            l_Neighbor[i][m][0] = neig[m][k].Substring(0, neig[m][k].IndexOf("->"));
                         }
                     }
                 }

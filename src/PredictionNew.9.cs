@@ -195,7 +195,7 @@ namespace Alligator
 						// A pretreated library must match the model's math treatment exactly, or
 						// the run stops. The header after the prefix is compared as text with
 						// Derivative-rf, or with the five der values.
-						if (spectra2.fileinfo.StartsWith("pretreated+reduced:"))
+						if ((spectra2.fileinfo ?? "").StartsWith("pretreated+reduced:"))
 						{
 							flag = true;
 							flag2 = true;
@@ -204,7 +204,7 @@ namespace Alligator
 								throw new Exception("Math treatment of pretreated DB '" + spectra2.fileid + "' is: " + spectra2.fileinfo.Substring(20) + "\r\n\r\nIt does not fit to model settings: " + Derivative[k] + "-" + rf[k] + "\n\n");
 							}
 						}
-						else if (spectra2.fileinfo.StartsWith("pretreated:"))
+						else if ((spectra2.fileinfo ?? "").StartsWith("pretreated:"))
 						{
 							flag = true;
 							flag2 = false;

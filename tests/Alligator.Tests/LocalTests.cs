@@ -125,9 +125,11 @@ namespace Alligator.Tests
         public void EachConstituentTakesItsOwnLibraryPointsAndRepeatSeries()
         {
             // A library marked as pretreated and reduced is used as it stands. With no pretreatment and every
-            // point kept, it selects as the plain library does, also in a range that starts inside the grid.
+            // point kept, it selects as the plain library, here one without a description, does, also in a
+            // range that starts inside the grid.
             string library = WriteSerie("library", LibrarySpectrum, LabValue, "Starch");
             PredictionNew plain = Convert(null, LocalModel("Starch", library)), reduced = Convert(null, LocalModel("Starch", library));
+            plain.l_db[0].fileinfo = null;
             reduced.l_db[0].fileinfo = "pretreated+reduced: -1";
             float[] between = new float[TestData.Nw];
             for (int i = 0; i < between.Length; i++) between[i] = (LibrarySpectrum(3)[i] + LibrarySpectrum(9)[i]) / 2;

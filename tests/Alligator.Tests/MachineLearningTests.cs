@@ -100,7 +100,7 @@ namespace Alligator.Tests
             return new DAModel
             {
                 Name = "Grain", SubType = subtype, Nw = TestData.Nw, Eqa_nw = TestData.Nw, Sw = TestData.Sw, Ew = TestData.Ew,
-                Rf = 1, Der = new int[5], d3array = bounds, Substitution = "Wheat->0\nBarley->B->1"
+                Rf = 1, Der = new int[5], d3array = bounds, Substitution = "Winter-wheat->0\nBarley->B->1"
             };
         }
 
@@ -119,7 +119,7 @@ namespace Alligator.Tests
             Assert.Equal(1f, p.l_erg[0][0][0]);
             Assert.Equal("Barley", p.l_Neighbor[0][0][0]);
             Assert.Equal(0f, p.l_erg[1][0][0]);
-            Assert.Equal("Wheat", p.l_Neighbor[1][0][0]);
+            Assert.Equal("Winter-wheat", p.l_Neighbor[1][0][0]);
             // Points outside each class's bounds: 1.9 .. 3.61 lies wholly above wheat's [0, 1.5] and from
             // the sixth point on above barley's [1, 2.5].
             Assert.Equal(10f, p.l_H[0][0][0]);
@@ -160,7 +160,7 @@ namespace Alligator.Tests
             Assert.Equal(1f, p.l_erg[0][0][0]);
             Assert.Equal("Barley", p.l_Neighbor[0][0][0]);
             Assert.Equal(0f, p.l_erg[1][0][0]);
-            Assert.Equal("Wheat", p.l_Neighbor[1][0][0]);
+            Assert.Equal("Winter-wheat", p.l_Neighbor[1][0][0]);
         }
     }
 }
