@@ -264,12 +264,16 @@ namespace Alligator
             // check to make sure that the function starts with 'if', contains brackets and also contains 'else'
             if (calc.Trim().ToLower().StartsWith("if") && calc.Trim().ToLower().Contains("(") && calc.Trim().ToLower().Contains(")") && calc.Trim().ToLower().Contains("else"))
             {
-                // separate the if condition from the positive and negative 
-                string condition = calc.Substring(calc.IndexOf("(") + 1, calc.IndexOf(")") - calc.IndexOf("(") - 1);
+                // separate the if condition from the positive and negative; the condition ends at the
+                // bracket that closes the first one, so it may hold brackets of its own
+                int close = calc.IndexOf("("), depth = 0;
+                do { depth += calc[close] == '(' ? 1 : calc[close] == ')' ? -1 : 0; close++; } while (depth > 0);
+                close--;
+                string condition = calc.Substring(calc.IndexOf("(") + 1, close - calc.IndexOf("(") - 1);
 
-                // The positive branch is everything between the first ")" and the first "else",
-                // matched without regard to case.
-                string calculationPositive = calc.Substring(calc.IndexOf(")") + 1, calc.ToLower().IndexOf("else") - calc.IndexOf(")") - 1);
+                // The positive branch is everything between the condition's ")" and the first
+                // "else", matched without regard to case.
+                string calculationPositive = calc.Substring(close + 1, calc.ToLower().IndexOf("else") - close - 1);
                 // The negative branch is everything after "else" (4 characters) to the end of the
                 // string.
                 string calculationNegative = calc.Substring(calc.ToLower().IndexOf("else") + 4);
