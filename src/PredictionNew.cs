@@ -1279,11 +1279,12 @@ namespace Alligator
                         bool AlligatorLarger012540 = false;
                         try
                         {
-                            // Takes the text from two characters before the first '.' and splits
-                            // on '.', so version[0..3] are read as four numeric parts; a version
-                            // with fewer parts or non-numeric text throws, is swallowed below, and
+                            // Takes the text from two characters before the first '.' (or from the
+                            // start) and splits on '.', so version[0..3] are read as numeric parts
+                            // and compared in order; a version with too few parts for the
+                            // comparison, or non-numeric text, throws, is swallowed below, and
                             // leaves the flag false.
-                            String[] version = this.Alligator_version[j].Substring(this.Alligator_version[j].IndexOf(".") - 2).Trim().Split('.');
+                            String[] version = this.Alligator_version[j].Substring(Math.Max(0, this.Alligator_version[j].IndexOf(".") - 2)).Trim().Split('.');
                             if (int.Parse(version[0]) > 0)
                             {
                                 AlligatorLarger012540 = true;

@@ -56,14 +56,14 @@ namespace Alligator.Tests
             Assert.Equal(Expected(s2, 1), p.l_erg[1][0][1], 3);
 
             // Models after 0.12.5.40 take each score from the spectrum less the earlier factors' parts.
-            foreach (string version in new[] { "Alligator 0.12.4.50", "Alligator 0.12.5.41" })
+            foreach (string version in new[] { "0.12.4.50", "0.12.5.41", "Alligator 1.4.2" })
             {
                 PLSModel m = MakePlsModel("Protein");
                 m.factors[0].Loadings[1] = 1;
                 m.Alligator_version = version;
                 PredictionNew q = Alligator.Models2nmdl(new ObservableCollection<PLSModel> { m });
                 Assert.Equal(0, q.predict(s2, TestData.Nw, TestData.Sw, TestData.Ew, "nm", "log(1/R)", 1));
-                Assert.Equal(version.EndsWith("41") ? s2[1] - 1 - (s2[0] - 1) : s2[1] - 1, q.scores[0][1], 4);
+                Assert.Equal(version == "0.12.4.50" ? s2[1] - 1 : s2[1] - 1 - (s2[0] - 1), q.scores[0][1], 4);
             }
         }
     }
