@@ -20,6 +20,14 @@ namespace Alligator.Tests
             return s;
         }
 
+        /// <summary>The mean of library spectra 3 and 9: an unknown that lies between two library samples.</summary>
+        static float[] Between()
+        {
+            float[] between = new float[TestData.Nw];
+            for (int i = 0; i < between.Length; i++) between[i] = (LibrarySpectrum(3)[i] + LibrarySpectrum(9)[i]) / 2;
+            return between;
+        }
+
         static float LabValue(int m) { return (float)(10 + 2 * Math.Sin(m * 1.3) + 3 * Math.Cos(m * 0.7)); }
 
         /// <summary>
@@ -80,8 +88,7 @@ namespace Alligator.Tests
         public void LocalPredictsEachUnknownFromItsNearestLibrarySamples()
         {
             PredictionNew p = MakeLocal(0, -1);
-            float[] between = new float[TestData.Nw];
-            for (int i = 0; i < between.Length; i++) between[i] = (LibrarySpectrum(3)[i] + LibrarySpectrum(9)[i]) / 2;
+            float[] between = Between();
 
             Run(p, TestData.MakeSpectra(LibrarySpectrum(4), between));
 
@@ -131,8 +138,7 @@ namespace Alligator.Tests
             PredictionNew plain = Convert(null, LocalModel("Starch", library)), reduced = Convert(null, LocalModel("Starch", library));
             plain.l_db[0].fileinfo = null;
             reduced.l_db[0].fileinfo = "pretreated+reduced: -1";
-            float[] between = new float[TestData.Nw];
-            for (int i = 0; i < between.Length; i++) between[i] = (LibrarySpectrum(3)[i] + LibrarySpectrum(9)[i]) / 2;
+            float[] between = Between();
             foreach (PredictionNew q in new[] { plain, reduced })
             {
                 q.range[0] = new float[] { 1008, 1008, 1008, TestData.Ew, TestData.Ew, TestData.Ew };
