@@ -15,7 +15,7 @@ namespace Alligator
 		/// and distance values in l_erg, l_H, l_nH and l_Neighbor. Any exception is written to the
 		/// console and ends the whole run, so the result arrays can be partly filled.
 		/// </summary>
-		private void worker41_DoWork(object sender, DoWorkEventArgs e)
+		private void localWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			try
 			{

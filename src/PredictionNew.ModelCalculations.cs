@@ -436,10 +436,10 @@ namespace Alligator
 
             BackgroundWorker w = new BackgroundWorker();
             w.WorkerReportsProgress = true;
-            w.DoWork += new DoWorkEventHandler(worker41_DoWork);
-            w.ProgressChanged += new ProgressChangedEventHandler(worker41_ProgressChanged);
-            w.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker41_RunWorkerCompleted);
-            // Returns at once. Results arrive through the worker41 event handlers, not through
+            w.DoWork += new DoWorkEventHandler(localWorker_DoWork);
+            w.ProgressChanged += new ProgressChangedEventHandler(localWorker_ProgressChanged);
+            w.RunWorkerCompleted += new RunWorkerCompletedEventHandler(localWorker_RunWorkerCompleted);
+            // Returns at once. Results arrive through the localWorker event handlers, not through
             // this return value; running stays true until the worker has finished.
             running = true;
             w.RunWorkerAsync(spc);

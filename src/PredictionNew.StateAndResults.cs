@@ -35,7 +35,7 @@ namespace Alligator
         public PredictionNew()
         {
         }
-        private void worker41_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void localWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
 
         }
@@ -45,7 +45,7 @@ namespace Alligator
         /// worker's exception as its inner exception, so the original error and stack are kept. In
         /// that case running is not cleared and the job still counts as running.
         /// </summary>
-        private void worker41_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void localWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (debug)
             { Console.WriteLine("88"); }
