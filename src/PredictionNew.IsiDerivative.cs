@@ -29,19 +29,19 @@ namespace Alligator
         /// </summary>
         public float[] ISIableit(float[] X, int n, int m, int o, int p, int wave)
         {
-            int num;
+            int span;
             // The three arrays start zero-filled, and no stage writes its margins. The unfilled
             // ends of every stage therefore read 0, and the result's ends stay 0.
-            float[] array = new float[wave];
-            float[] array2 = new float[wave];
-            float[] array3 = new float[wave];
+            float[] differenced = new float[wave];
+            float[] smoothed = new float[wave];
+            float[] smoothedTwice = new float[wave];
             // checked makes int overflow throw OverflowException, both in n*m and in the index
             // arithmetic. It has no effect on the float sums, which become infinity instead of
             // throwing.
             checked
             {
-                // num2 is the last valid index. Every loop bound below is inclusive.
-                int num2 = wave - 1;
+                // last is the last valid index. Every loop bound below is inclusive.
+                int last = wave - 1;
                 // preoffset and postoffset are instance fields, not locals, and every call resets
                 // them here from n*m. Two calls running at once on one instance would overwrite
                 // each other's margins. The difference spans n*m + 1 points, X[i] to X[i + n*m],
@@ -53,10 +53,10 @@ namespace Alligator
                 // preoffset + postoffset equals n*m. With n = 1 and m = 3 it is 2, and the last
                 // filled index is wave - 3. For n = 0 both margins are 0.
                 postoffset = (n * m + 1) / 2;
-                // num is the number of points one difference consumes. Each difference loop runs
-                // wave - num times, from i = 0 to num2 - num. If wave is not larger than num the
+                // span is the number of points one difference consumes. Each difference loop runs
+                // wave - span times, from i = 0 to last - span. If wave is not larger than span the
                 // loop never runs and the first stage stays all zeros, with no exception.
-                num = preoffset + postoffset;
+                span = preoffset + postoffset;
                 // n selects the difference order. Any value outside 0 to 4 matches no case, so the
                 // first stage stays all zeros. The margins above are still computed from that n
                 // and carried into both smoothing passes.
@@ -64,13 +64,13 @@ namespace Alligator
                 {
                     case 0:
                         {
-                            int num3 = 0;
-                            int num4 = num2;
+                            int start = 0;
+                            int end = last;
                             // Order zero copies the first wave values unchanged. Both margins are
                             // 0 here because n*m is 0.
-                            for (int i = num3; i <= num4; i++)
+                            for (int i = start; i <= end; i++)
                             {
-                                array[i] = (float)X[i];
+                                differenced[i] = X[i];
                             }
 
                             break;
@@ -78,15 +78,15 @@ namespace Alligator
 
                     case 1:
                         {
-                            int num3 = 0;
-                            int num4 = num2 - num;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last - span;
+                            for (int i = start; i <= end; i++)
                             {
                                 // First difference with gap m, taken as the earlier point minus
                                 // the later one. X = {1, 4, 9, 16} with m = 1 gives -3, -5, -7 at
                                 // indices 0 to 2, and index 3 stays 0. With m = 0 both terms are
                                 // the same point and every value is 0.
-                                array[preoffset + i] = (float)(X[i] - X[m + i]);
+                                differenced[preoffset + i] = (float)(X[i] - X[m + i]);
                             }
 
                             break;
@@ -94,14 +94,14 @@ namespace Alligator
 
                     case 2:
                         {
-                            int num3 = 0;
-                            int num4 = num2 - num;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last - span;
+                            for (int i = start; i <= end; i++)
                             {
                                 // Second difference, with coefficients 1, -2, 1 at steps of m.
                                 // With X = {1, 4, 9, 16, 25} and m = 1 every value is 2 (1 - 8 +
                                 // 9), stored from index 1 to index 3.
-                                array[preoffset + i] = (float)(X[i] - 2f * X[m + i] + X[2 * m + i]);
+                                differenced[preoffset + i] = (float)(X[i] - 2f * X[m + i] + X[2 * m + i]);
                             }
 
                             break;
@@ -109,15 +109,15 @@ namespace Alligator
 
                     case 3:
                         {
-                            int num3 = 0;
-                            int num4 = num2 - num;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last - span;
+                            for (int i = start; i <= end; i++)
                             {
                                 // Third difference, using the binomial coefficients 1, 3, 3, 1
                                 // with alternating signs starting from the earliest point. For
                                 // X[i] = i * i * i and m = 1, every value is -6, e.g. 0 - 3 + 24 -
                                 // 27.
-                                array[preoffset + i] = (float)(X[i] - 3f * X[m + i] + 3f * X[2 * m + i] - X[3 * m + i]);
+                                differenced[preoffset + i] = (float)(X[i] - 3f * X[m + i] + 3f * X[2 * m + i] - X[3 * m + i]);
                             }
 
                             break;
@@ -125,15 +125,15 @@ namespace Alligator
 
                     case 4:
                         {
-                            int num3 = 0;
-                            int num4 = num2 - num;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last - span;
+                            for (int i = start; i <= end; i++)
                             {
                                 // Fourth difference, with coefficients 1, -4, 6, -4, 1. The
                                 // coefficients of every order above zero sum to zero, so a
                                 // constant offset in X cancels. The last point read is always
-                                // X[num2], so no order reads past index wave - 1.
-                                array[preoffset + i] = (float)(X[i] - 4f * X[m + i] + 6f * X[2 * m + i] - 4f * X[3 * m + i] + X[4 * m + i]);
+                                // X[last], so no order reads past index wave - 1.
+                                differenced[preoffset + i] = (float)(X[i] - 4f * X[m + i] + 6f * X[2 * m + i] - 4f * X[3 * m + i] + X[4 * m + i]);
                             }
 
                             break;
@@ -142,7 +142,7 @@ namespace Alligator
 
                 // The first smoothing pass widens the margins left by the difference stage, so it
                 // must run after that stage. Its loops are bounded by those margins. A width
-                // outside 1 to 40 matches no case: array2 stays all zeros, the margins keep their
+                // outside 1 to 40 matches no case: smoothed stays all zeros, the margins keep their
                 // difference-stage values, and the second pass then averages zeros.
                 switch (o)
                 {
@@ -150,11 +150,11 @@ namespace Alligator
                         {
                             // Width one copies every entry, zero margins included, and leaves both
                             // offsets as they were.
-                            int num3 = 0;
-                            int num4 = num2;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = array[i];
+                                smoothed[i] = differenced[i];
                             }
 
                             break;
@@ -167,14 +167,14 @@ namespace Alligator
                             // margin grows by one so that i + 1 stays inside the filled span.
                             preoffset = preoffset;
                             postoffset++;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                // At the last i, i + 1 equals num2 minus the previous postoffset,
+                                // At the last i, i + 1 equals last minus the previous postoffset,
                                 // which is the last entry the difference stage filled. Each pair
                                 // average is stored at its left point.
-                                array2[i] = (float)((array[i] + array[i + 1]) / 2.0);
+                                smoothed[i] = (float)((differenced[i] + differenced[i + 1]) / 2.0);
                             }
 
                             break;
@@ -186,15 +186,15 @@ namespace Alligator
                             // side, and both margins grow by that amount.
                             preoffset++;
                             postoffset++;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                // Example: with array filled at indices 1 to 3 as {2, 4, 6} and
+                                // Example: with differenced filled at indices 1 to 3 as {2, 4, 6} and
                                 // wave = 5, width 3 writes only index 2, as (2 + 4 + 6) / 3 = 4.
                                 // Indices 1 and 3 would need the zero margins, so they are left at
                                 // 0.
-                                array2[i] = (float)((array[i - 1] + array[i] + array[i + 1]) / 3.0);
+                                smoothed[i] = (float)((differenced[i - 1] + differenced[i] + differenced[i + 1]) / 3.0);
                             }
 
                             break;
@@ -208,19 +208,19 @@ namespace Alligator
                             // result sits at the left of the two middle points.
                             preoffset++;
                             postoffset += 2;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
+                            int start = preoffset;
+                            int end = last - postoffset;
                             // Bounds taken from the grown margins keep every window inside the
                             // filled span. At the first i the leftmost point read is the previous
-                            // preoffset. At the last i the rightmost point read is num2 minus the
+                            // preoffset. At the last i the rightmost point read is last minus the
                             // previous postoffset. If the margins did not grow, the edge windows
                             // would average in zero margin entries, and at i = 0 the index i - 1
                             // would fall before the array.
-                            for (int i = num3; i <= num4; i++)
+                            for (int i = start; i <= end; i++)
                             {
                                 // The terms are floats and are summed as floats. Only the division
                                 // is done in double before the result is narrowed back to float.
-                                array2[i] = (float)((array[i - 1] + array[i] + array[i + 1] + array[i + 2]) / 4.0);
+                                smoothed[i] = (float)((differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2]) / 4.0);
                             }
 
                             break;
@@ -229,15 +229,15 @@ namespace Alligator
                     case 5:
                         {
                             // Worked example: a difference with n = 2, m = 3 on wave = 100 fills
-                            // indices 3 to 96. Width 5 moves both margins to 5, so array2 holds
+                            // indices 3 to 96. Width 5 moves both margins to 5, so smoothed holds
                             // indices 5 to 94, and the window at i = 5 reads indices 3 to 7.
                             preoffset += 2;
                             postoffset += 2;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2]) / 5.0);
+                                smoothed[i] = (float)((differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2]) / 5.0);
                             }
 
                             break;
@@ -247,11 +247,11 @@ namespace Alligator
                         {
                             preoffset += 2;
                             postoffset += 3;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3]) / 6.0);
+                                smoothed[i] = (float)((differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3]) / 6.0);
                             }
 
                             break;
@@ -261,11 +261,11 @@ namespace Alligator
                         {
                             preoffset += 3;
                             postoffset += 3;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3]) / 7.0);
+                                smoothed[i] = (float)((differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3]) / 7.0);
                             }
 
                             break;
@@ -275,11 +275,11 @@ namespace Alligator
                         {
                             preoffset += 3;
                             postoffset += 4;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4]) / 8.0);
+                                smoothed[i] = (float)((differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4]) / 8.0);
                             }
 
                             break;
@@ -289,11 +289,11 @@ namespace Alligator
                         {
                             preoffset += 4;
                             postoffset += 4;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4]) / 9.0);
+                                smoothed[i] = (float)((differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4]) / 9.0);
                             }
 
                             break;
@@ -303,11 +303,11 @@ namespace Alligator
                         {
                             preoffset += 4;
                             postoffset += 5;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5]) / 10.0);
+                                smoothed[i] = (float)((differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5]) / 10.0);
                             }
 
                             break;
@@ -317,11 +317,11 @@ namespace Alligator
                         {
                             preoffset += 5;
                             postoffset += 5;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5]) / 11.0);
+                                smoothed[i] = (float)((differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5]) / 11.0);
                             }
 
                             break;
@@ -331,11 +331,11 @@ namespace Alligator
                         {
                             preoffset += 5;
                             postoffset += 6;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6]) / 12.0);
+                                smoothed[i] = (float)((differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6]) / 12.0);
                             }
 
                             break;
@@ -345,11 +345,11 @@ namespace Alligator
                         {
                             preoffset += 6;
                             postoffset += 6;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6]) / 13.0);
+                                smoothed[i] = (float)((differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6]) / 13.0);
                             }
 
                             break;
@@ -359,11 +359,11 @@ namespace Alligator
                         {
                             preoffset += 6;
                             postoffset += 7;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7]) / 14.0);
+                                smoothed[i] = (float)((differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7]) / 14.0);
                             }
 
                             break;
@@ -373,11 +373,11 @@ namespace Alligator
                         {
                             preoffset += 7;
                             postoffset += 7;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7]) / 15.0);
+                                smoothed[i] = (float)((differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7]) / 15.0);
                             }
 
                             break;
@@ -387,11 +387,11 @@ namespace Alligator
                         {
                             preoffset += 7;
                             postoffset += 8;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8]) / 16.0);
+                                smoothed[i] = (float)((differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8]) / 16.0);
                             }
 
                             break;
@@ -401,11 +401,11 @@ namespace Alligator
                         {
                             preoffset += 8;
                             postoffset += 8;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8]) / 17.0);
+                                smoothed[i] = (float)((differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8]) / 17.0);
                             }
 
                             break;
@@ -415,11 +415,11 @@ namespace Alligator
                         {
                             preoffset += 8;
                             postoffset += 9;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9]) / 18.0);
+                                smoothed[i] = (float)((differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9]) / 18.0);
                             }
 
                             break;
@@ -429,11 +429,11 @@ namespace Alligator
                         {
                             preoffset += 9;
                             postoffset += 9;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9]) / 19.0);
+                                smoothed[i] = (float)((differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9]) / 19.0);
                             }
 
                             break;
@@ -443,11 +443,11 @@ namespace Alligator
                         {
                             preoffset += 9;
                             postoffset += 10;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10]) / 20.0);
+                                smoothed[i] = (float)((differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10]) / 20.0);
                             }
 
                             break;
@@ -457,11 +457,11 @@ namespace Alligator
                         {
                             preoffset += 10;
                             postoffset += 10;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10]) / 21.0);
+                                smoothed[i] = (float)((differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10]) / 21.0);
                             }
 
                             break;
@@ -471,11 +471,11 @@ namespace Alligator
                         {
                             preoffset += 10;
                             postoffset += 11;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11]) / 22.0);
+                                smoothed[i] = (float)((differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11]) / 22.0);
                             }
 
                             break;
@@ -485,11 +485,11 @@ namespace Alligator
                         {
                             preoffset += 11;
                             postoffset += 11;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11]) / 23.0);
+                                smoothed[i] = (float)((differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11]) / 23.0);
                             }
 
                             break;
@@ -499,11 +499,11 @@ namespace Alligator
                         {
                             preoffset += 11;
                             postoffset += 12;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12]) / 24.0);
+                                smoothed[i] = (float)((differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12]) / 24.0);
                             }
 
                             break;
@@ -513,11 +513,11 @@ namespace Alligator
                         {
                             preoffset += 12;
                             postoffset += 12;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12]) / 25.0);
+                                smoothed[i] = (float)((differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12]) / 25.0);
                             }
 
                             break;
@@ -527,11 +527,11 @@ namespace Alligator
                         {
                             preoffset += 12;
                             postoffset += 13;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13]) / 26.0);
+                                smoothed[i] = (float)((differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13]) / 26.0);
                             }
 
                             break;
@@ -541,11 +541,11 @@ namespace Alligator
                         {
                             preoffset += 13;
                             postoffset += 13;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13]) / 27.0);
+                                smoothed[i] = (float)((differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13]) / 27.0);
                             }
 
                             break;
@@ -555,11 +555,11 @@ namespace Alligator
                         {
                             preoffset += 13;
                             postoffset += 14;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14]) / 28.0);
+                                smoothed[i] = (float)((differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14]) / 28.0);
                             }
 
                             break;
@@ -569,11 +569,11 @@ namespace Alligator
                         {
                             preoffset += 14;
                             postoffset += 14;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14]) / 29.0);
+                                smoothed[i] = (float)((differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14]) / 29.0);
                             }
 
                             break;
@@ -583,11 +583,11 @@ namespace Alligator
                         {
                             preoffset += 14;
                             postoffset += 15;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15]) / 30.0);
+                                smoothed[i] = (float)((differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15]) / 30.0);
                             }
 
                             break;
@@ -597,11 +597,11 @@ namespace Alligator
                         {
                             preoffset += 15;
                             postoffset += 15;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15]) / 31.0);
+                                smoothed[i] = (float)((differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15]) / 31.0);
                             }
 
                             break;
@@ -611,11 +611,11 @@ namespace Alligator
                         {
                             preoffset += 15;
                             postoffset += 16;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16]) / 32.0);
+                                smoothed[i] = (float)((differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16]) / 32.0);
                             }
 
                             break;
@@ -625,11 +625,11 @@ namespace Alligator
                         {
                             preoffset += 16;
                             postoffset += 16;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16]) / 33.0);
+                                smoothed[i] = (float)((differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16]) / 33.0);
                             }
 
                             break;
@@ -639,11 +639,11 @@ namespace Alligator
                         {
                             preoffset += 16;
                             postoffset += 17;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17]) / 34.0);
+                                smoothed[i] = (float)((differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17]) / 34.0);
                             }
 
                             break;
@@ -653,11 +653,11 @@ namespace Alligator
                         {
                             preoffset += 17;
                             postoffset += 17;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17]) / 35.0);
+                                smoothed[i] = (float)((differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17]) / 35.0);
                             }
 
                             break;
@@ -667,11 +667,11 @@ namespace Alligator
                         {
                             preoffset += 17;
                             postoffset += 18;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17] + array[i + 18]) / 36.0);
+                                smoothed[i] = (float)((differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17] + differenced[i + 18]) / 36.0);
                             }
 
                             break;
@@ -681,11 +681,11 @@ namespace Alligator
                         {
                             preoffset += 18;
                             postoffset += 18;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 18] + array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17] + array[i + 18]) / 37.0);
+                                smoothed[i] = (float)((differenced[i - 18] + differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17] + differenced[i + 18]) / 37.0);
                             }
 
                             break;
@@ -695,11 +695,11 @@ namespace Alligator
                         {
                             preoffset += 18;
                             postoffset += 19;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 18] + array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17] + array[i + 18] + array[i + 19]) / 38.0);
+                                smoothed[i] = (float)((differenced[i - 18] + differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17] + differenced[i + 18] + differenced[i + 19]) / 38.0);
                             }
 
                             break;
@@ -709,11 +709,11 @@ namespace Alligator
                         {
                             preoffset += 19;
                             postoffset += 19;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 19] + array[i - 18] + array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17] + array[i + 18] + array[i + 19]) / 39.0);
+                                smoothed[i] = (float)((differenced[i - 19] + differenced[i - 18] + differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17] + differenced[i + 18] + differenced[i + 19]) / 39.0);
                             }
 
                             break;
@@ -725,34 +725,34 @@ namespace Alligator
                             // it, 40 in all.
                             preoffset += 19;
                             postoffset += 20;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array2[i] = (float)((array[i - 19] + array[i - 18] + array[i - 17] + array[i - 16] + array[i - 15] + array[i - 14] + array[i - 13] + array[i - 12] + array[i - 11] + array[i - 10] + array[i - 9] + array[i - 8] + array[i - 7] + array[i - 6] + array[i - 5] + array[i - 4] + array[i - 3] + array[i - 2] + array[i - 1] + array[i] + array[i + 1] + array[i + 2] + array[i + 3] + array[i + 4] + array[i + 5] + array[i + 6] + array[i + 7] + array[i + 8] + array[i + 9] + array[i + 10] + array[i + 11] + array[i + 12] + array[i + 13] + array[i + 14] + array[i + 15] + array[i + 16] + array[i + 17] + array[i + 18] + array[i + 19] + array[i + 20]) / 40.0);
+                                smoothed[i] = (float)((differenced[i - 19] + differenced[i - 18] + differenced[i - 17] + differenced[i - 16] + differenced[i - 15] + differenced[i - 14] + differenced[i - 13] + differenced[i - 12] + differenced[i - 11] + differenced[i - 10] + differenced[i - 9] + differenced[i - 8] + differenced[i - 7] + differenced[i - 6] + differenced[i - 5] + differenced[i - 4] + differenced[i - 3] + differenced[i - 2] + differenced[i - 1] + differenced[i] + differenced[i + 1] + differenced[i + 2] + differenced[i + 3] + differenced[i + 4] + differenced[i + 5] + differenced[i + 6] + differenced[i + 7] + differenced[i + 8] + differenced[i + 9] + differenced[i + 10] + differenced[i + 11] + differenced[i + 12] + differenced[i + 13] + differenced[i + 14] + differenced[i + 15] + differenced[i + 16] + differenced[i + 17] + differenced[i + 18] + differenced[i + 19] + differenced[i + 20]) / 40.0);
                             }
 
                             break;
                         }
                 }
 
-                // The second pass reads array2 and starts from the margins the first pass left, so
+                // The second pass reads smoothed and starts from the margins the first pass left, so
                 // the margins add up. The final margins are the difference margins plus the reach
                 // of both windows. Example: n = 2, m = 3, o = 5 leave margins of 5 and 5. p = 4
                 // then makes them 6 and 7 and fills indices 6 to 92 of a 100-point result. A p
-                // outside 1 to 40 matches no case, so array3 stays all zeros and the result is
+                // outside 1 to 40 matches no case, so smoothedTwice stays all zeros and the result is
                 // zeros even though the earlier stages ran.
                 switch (p)
                 {
                     case 1:
                         {
-                            int num3 = 0;
-                            int num4 = num2;
-                            for (int i = num3; i <= num4; i++)
+                            int start = 0;
+                            int end = last;
+                            for (int i = start; i <= end; i++)
                             {
                                 // Width one returns a copy of the first pass, its zero margins
                                 // included, with the margins unchanged.
-                                array3[i] = array2[i];
+                                smoothedTwice[i] = smoothed[i];
                             }
 
                             break;
@@ -764,11 +764,11 @@ namespace Alligator
                             // margin stays, and postoffset grows by one.
                             preoffset = preoffset;
                             postoffset++;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i] + array2[i + 1]) / 2.0);
+                                smoothedTwice[i] = (float)((smoothed[i] + smoothed[i + 1]) / 2.0);
                             }
 
                             break;
@@ -778,11 +778,11 @@ namespace Alligator
                         {
                             preoffset++;
                             postoffset++;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 1] + array2[i] + array2[i + 1]) / 3.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 1] + smoothed[i] + smoothed[i + 1]) / 3.0);
                             }
 
                             break;
@@ -791,15 +791,15 @@ namespace Alligator
                     case 4:
                         {
                             // Example: after o = 5 on wave = 100 the margins are 5 and 5. Width 4
-                            // then runs i from 6 to 92 and reads array2 from index 5 to index 94,
+                            // then runs i from 6 to 92 and reads smoothed from index 5 to index 94,
                             // exactly its filled span.
                             preoffset++;
                             postoffset += 2;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2]) / 4.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2]) / 4.0);
                             }
 
                             break;
@@ -809,14 +809,14 @@ namespace Alligator
                         {
                             preoffset += 2;
                             postoffset += 2;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
                                 // The two passes together form one weighted average. With o = 5
                                 // and p = 5, each output draws on 9 differenced points weighted 1,
                                 // 2, 3, 4, 5, 4, 3, 2, 1 over 25.
-                                array3[i] = (float)((array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2]) / 5.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2]) / 5.0);
                             }
 
                             break;
@@ -826,11 +826,11 @@ namespace Alligator
                         {
                             preoffset += 2;
                             postoffset += 3;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3]) / 6.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3]) / 6.0);
                             }
 
                             break;
@@ -840,11 +840,11 @@ namespace Alligator
                         {
                             preoffset += 3;
                             postoffset += 3;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3]) / 7.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3]) / 7.0);
                             }
 
                             break;
@@ -854,11 +854,11 @@ namespace Alligator
                         {
                             preoffset += 3;
                             postoffset += 4;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4]) / 8.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4]) / 8.0);
                             }
 
                             break;
@@ -868,11 +868,11 @@ namespace Alligator
                         {
                             preoffset += 4;
                             postoffset += 4;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4]) / 9.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4]) / 9.0);
                             }
 
                             break;
@@ -882,11 +882,11 @@ namespace Alligator
                         {
                             preoffset += 4;
                             postoffset += 5;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5]) / 10.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5]) / 10.0);
                             }
 
                             break;
@@ -896,11 +896,11 @@ namespace Alligator
                         {
                             preoffset += 5;
                             postoffset += 5;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5]) / 11.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5]) / 11.0);
                             }
 
                             break;
@@ -910,11 +910,11 @@ namespace Alligator
                         {
                             preoffset += 5;
                             postoffset += 6;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6]) / 12.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6]) / 12.0);
                             }
 
                             break;
@@ -924,11 +924,11 @@ namespace Alligator
                         {
                             preoffset += 6;
                             postoffset += 6;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6]) / 13.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6]) / 13.0);
                             }
 
                             break;
@@ -938,11 +938,11 @@ namespace Alligator
                         {
                             preoffset += 6;
                             postoffset += 7;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7]) / 14.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7]) / 14.0);
                             }
 
                             break;
@@ -952,11 +952,11 @@ namespace Alligator
                         {
                             preoffset += 7;
                             postoffset += 7;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7]) / 15.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7]) / 15.0);
                             }
 
                             break;
@@ -966,11 +966,11 @@ namespace Alligator
                         {
                             preoffset += 7;
                             postoffset += 8;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8]) / 16.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8]) / 16.0);
                             }
 
                             break;
@@ -980,11 +980,11 @@ namespace Alligator
                         {
                             preoffset += 8;
                             postoffset += 8;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8]) / 17.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8]) / 17.0);
                             }
 
                             break;
@@ -994,11 +994,11 @@ namespace Alligator
                         {
                             preoffset += 8;
                             postoffset += 9;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9]) / 18.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9]) / 18.0);
                             }
 
                             break;
@@ -1008,11 +1008,11 @@ namespace Alligator
                         {
                             preoffset += 9;
                             postoffset += 9;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9]) / 19.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9]) / 19.0);
                             }
 
                             break;
@@ -1022,11 +1022,11 @@ namespace Alligator
                         {
                             preoffset += 9;
                             postoffset += 10;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10]) / 20.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10]) / 20.0);
                             }
 
                             break;
@@ -1036,11 +1036,11 @@ namespace Alligator
                         {
                             preoffset += 10;
                             postoffset += 10;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10]) / 21.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10]) / 21.0);
                             }
 
                             break;
@@ -1050,11 +1050,11 @@ namespace Alligator
                         {
                             preoffset += 10;
                             postoffset += 11;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11]) / 22.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11]) / 22.0);
                             }
 
                             break;
@@ -1064,11 +1064,11 @@ namespace Alligator
                         {
                             preoffset += 11;
                             postoffset += 11;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11]) / 23.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11]) / 23.0);
                             }
 
                             break;
@@ -1078,11 +1078,11 @@ namespace Alligator
                         {
                             preoffset += 11;
                             postoffset += 12;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12]) / 24.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12]) / 24.0);
                             }
 
                             break;
@@ -1092,11 +1092,11 @@ namespace Alligator
                         {
                             preoffset += 12;
                             postoffset += 12;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12]) / 25.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12]) / 25.0);
                             }
 
                             break;
@@ -1106,11 +1106,11 @@ namespace Alligator
                         {
                             preoffset += 12;
                             postoffset += 13;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13]) / 26.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13]) / 26.0);
                             }
 
                             break;
@@ -1120,11 +1120,11 @@ namespace Alligator
                         {
                             preoffset += 13;
                             postoffset += 13;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13]) / 27.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13]) / 27.0);
                             }
 
                             break;
@@ -1134,11 +1134,11 @@ namespace Alligator
                         {
                             preoffset += 13;
                             postoffset += 14;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14]) / 28.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14]) / 28.0);
                             }
 
                             break;
@@ -1148,11 +1148,11 @@ namespace Alligator
                         {
                             preoffset += 14;
                             postoffset += 14;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14]) / 29.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14]) / 29.0);
                             }
 
                             break;
@@ -1162,11 +1162,11 @@ namespace Alligator
                         {
                             preoffset += 14;
                             postoffset += 15;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15]) / 30.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15]) / 30.0);
                             }
 
                             break;
@@ -1176,11 +1176,11 @@ namespace Alligator
                         {
                             preoffset += 15;
                             postoffset += 15;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15]) / 31.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15]) / 31.0);
                             }
 
                             break;
@@ -1190,11 +1190,11 @@ namespace Alligator
                         {
                             preoffset += 15;
                             postoffset += 16;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16]) / 32.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16]) / 32.0);
                             }
 
                             break;
@@ -1204,11 +1204,11 @@ namespace Alligator
                         {
                             preoffset += 16;
                             postoffset += 16;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16]) / 33.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16]) / 33.0);
                             }
 
                             break;
@@ -1218,11 +1218,11 @@ namespace Alligator
                         {
                             preoffset += 16;
                             postoffset += 17;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17]) / 34.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17]) / 34.0);
                             }
 
                             break;
@@ -1232,11 +1232,11 @@ namespace Alligator
                         {
                             preoffset += 17;
                             postoffset += 17;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17]) / 35.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17]) / 35.0);
                             }
 
                             break;
@@ -1246,11 +1246,11 @@ namespace Alligator
                         {
                             preoffset += 17;
                             postoffset += 18;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17] + array2[i + 18]) / 36.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17] + smoothed[i + 18]) / 36.0);
                             }
 
                             break;
@@ -1260,11 +1260,11 @@ namespace Alligator
                         {
                             preoffset += 18;
                             postoffset += 18;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 18] + array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17] + array2[i + 18]) / 37.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 18] + smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17] + smoothed[i + 18]) / 37.0);
                             }
 
                             break;
@@ -1274,11 +1274,11 @@ namespace Alligator
                         {
                             preoffset += 18;
                             postoffset += 19;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 18] + array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17] + array2[i + 18] + array2[i + 19]) / 38.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 18] + smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17] + smoothed[i + 18] + smoothed[i + 19]) / 38.0);
                             }
 
                             break;
@@ -1288,11 +1288,11 @@ namespace Alligator
                         {
                             preoffset += 19;
                             postoffset += 19;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 19] + array2[i - 18] + array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17] + array2[i + 18] + array2[i + 19]) / 39.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 19] + smoothed[i - 18] + smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17] + smoothed[i + 18] + smoothed[i + 19]) / 39.0);
                             }
 
                             break;
@@ -1305,11 +1305,11 @@ namespace Alligator
                             // 38 and 40, so wave must be at least 79 for any entry to be filled.
                             preoffset += 19;
                             postoffset += 20;
-                            int num3 = preoffset;
-                            int num4 = num2 - postoffset;
-                            for (int i = num3; i <= num4; i++)
+                            int start = preoffset;
+                            int end = last - postoffset;
+                            for (int i = start; i <= end; i++)
                             {
-                                array3[i] = (float)((array2[i - 19] + array2[i - 18] + array2[i - 17] + array2[i - 16] + array2[i - 15] + array2[i - 14] + array2[i - 13] + array2[i - 12] + array2[i - 11] + array2[i - 10] + array2[i - 9] + array2[i - 8] + array2[i - 7] + array2[i - 6] + array2[i - 5] + array2[i - 4] + array2[i - 3] + array2[i - 2] + array2[i - 1] + array2[i] + array2[i + 1] + array2[i + 2] + array2[i + 3] + array2[i + 4] + array2[i + 5] + array2[i + 6] + array2[i + 7] + array2[i + 8] + array2[i + 9] + array2[i + 10] + array2[i + 11] + array2[i + 12] + array2[i + 13] + array2[i + 14] + array2[i + 15] + array2[i + 16] + array2[i + 17] + array2[i + 18] + array2[i + 19] + array2[i + 20]) / 40.0);
+                                smoothedTwice[i] = (float)((smoothed[i - 19] + smoothed[i - 18] + smoothed[i - 17] + smoothed[i - 16] + smoothed[i - 15] + smoothed[i - 14] + smoothed[i - 13] + smoothed[i - 12] + smoothed[i - 11] + smoothed[i - 10] + smoothed[i - 9] + smoothed[i - 8] + smoothed[i - 7] + smoothed[i - 6] + smoothed[i - 5] + smoothed[i - 4] + smoothed[i - 3] + smoothed[i - 2] + smoothed[i - 1] + smoothed[i] + smoothed[i + 1] + smoothed[i + 2] + smoothed[i + 3] + smoothed[i + 4] + smoothed[i + 5] + smoothed[i + 6] + smoothed[i + 7] + smoothed[i + 8] + smoothed[i + 9] + smoothed[i + 10] + smoothed[i + 11] + smoothed[i + 12] + smoothed[i + 13] + smoothed[i + 14] + smoothed[i + 15] + smoothed[i + 16] + smoothed[i + 17] + smoothed[i + 18] + smoothed[i + 19] + smoothed[i + 20]) / 40.0);
                             }
 
                             break;
@@ -1319,7 +1319,7 @@ namespace Alligator
                 // Returns the second-pass array. When n, o and p are all in range, preoffset and
                 // postoffset now count its zero entries at each end. If the margins meet or cross,
                 // no loop ran and the whole array is zeros.
-                return array3;
+                return smoothedTwice;
             }
         }
     }
