@@ -28,9 +28,9 @@ namespace Alligator
                 float[] spect = new float[spc.nw];
                 float[] spectsg = new float[spc.nw];
                 float[] specta = new float[spc.nw];
-                int num = 0;
+                int detectorChange = 0;
                 // Only used as a default. It is overwritten from nw1[z] before pretreatment.
-                if (spc.numseg > 1) num = spc.nw1;
+                if (spc.numseg > 1) detectorChange = spc.nw1;
                 double[][] erg = new double[spc.ns][];
                 l_H = new float[spc.ns][][];
                 if (debug) System.Console.Out.WriteLine(" " + spc.ns.ToString() + "\tmn: " + spc.mn);
@@ -194,7 +194,7 @@ namespace Alligator
                     if (debug) System.Console.Out.WriteLine(" 2 ");
 
                     // Pretreatment needs the model's nw1, whatever the spectrum carried.
-                    num = nw1[z];
+                    detectorChange = nw1[z];
 
                     // Each point is raised to the power transx[z]. A value of 1 leaves the
                     // spectrum unchanged.
@@ -204,7 +204,7 @@ namespace Alligator
                     if (debug) System.Console.Out.WriteLine(" 3 ");
                     // Uses the PCA-specific scatter and derivative settings, not the per-model
                     // ones.
-                    datb = pretreat(spect, 1, cnw, pcascatt, pcader[0], pcader[1], pcader[2], pcader[3], pcader[4], 0, pcamscmean, null, ww[0], num);
+                    datb = pretreat(spect, 1, cnw, pcascatt, pcader[0], pcader[1], pcader[2], pcader[3], pcader[4], 0, pcamscmean, null, ww[0], detectorChange);
 
                     if (debug) System.Console.Out.WriteLine(" 4 ");
 
@@ -281,7 +281,7 @@ namespace Alligator
                 l_erg = new float[spc.ns][][];
                 l_H = new float[spc.ns][][];
                 float[] dt1, dt2;
-                int num;
+                int detectorChange;
 
                 if (debug) System.Console.Out.WriteLine("ns: " + spc.ns.ToString() + "\t " + nc.ToString());
                 for (int sk = 0; sk < spc.ns; sk++)
@@ -300,38 +300,38 @@ namespace Alligator
                         for (int i = 0; i < spc.nw; i++) specta1[i] = specta[i];
                         float ssw = spc.sw, sew = spc.ew, swi = spc.wi;
                         int cnw = spc.nw;
-                        num = spc.nw1;
-                        if (debug) System.Console.Out.WriteLine("spc:   " + cnw.ToString() + "\t" + ssw.ToString() + "\t" + sew.ToString() + "\t" + wis.ToString() + "\t" + num.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
-                        if (debug) System.Console.Out.WriteLine("model: " + nw[aa].ToString() + "\t" + sw[aa].ToString() + "\t" + ew[aa].ToString() + "\t" + wi[aa].ToString() + "\t" + num.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
+                        detectorChange = spc.nw1;
+                        if (debug) System.Console.Out.WriteLine("spc:   " + cnw.ToString() + "\t" + ssw.ToString() + "\t" + sew.ToString() + "\t" + wis.ToString() + "\t" + detectorChange.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
+                        if (debug) System.Console.Out.WriteLine("model: " + nw[aa].ToString() + "\t" + sw[aa].ToString() + "\t" + ew[aa].ToString() + "\t" + wi[aa].ToString() + "\t" + detectorChange.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
                         if ((debug) && (std_flag[aa])) System.Console.Out.WriteLine("STD:   " + nws.ToString() + "\t" + sws.ToString() + "\t" + ews.ToString() + "\t" + wis.ToString() + "\t" + preskip_STD.ToString() + "\t" + postskip_STD.ToString());
                         if (std_flag[aa])
                         {
                             // The spectrum is first brought onto the standard's grid. The returned
                             // grid values replace the working ones.
-                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, aa, cnw, ssw, sew, swi, num);
-                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; num = res.dcj;
+                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, aa, cnw, ssw, sew, swi, detectorChange);
+                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; detectorChange = res.dcj;
                         }
 
                         // The spectrum is then resampled onto the model's own grid if start, end
                         // or step differ by 0.01 or more.
                         if ((Math.Abs((sw[aa]) - ssw) >= 0.01) || (Math.Abs(sew - (ew[aa])) >= 0.01) || (Math.Abs(swi - wi[aa]) >= 0.01))
                         {
-                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[aa], wi[aa], nw[aa], num);
-                            specta1 = res.specta; num = res.dcj;
+                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[aa], wi[aa], nw[aa], detectorChange);
+                            specta1 = res.specta; detectorChange = res.dcj;
                             cnw = nw[aa]; ssw = sw[aa]; sew = ew[aa]; swi = wi[aa]; 
                         }
-                        if (debug) System.Console.Out.WriteLine("spc:   " + cnw.ToString() + "\t" + ssw.ToString() + "\t" + sew.ToString() + "\t" + swi.ToString() + "\t" + num.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
-                        if (debug) System.Console.Out.WriteLine("Model: " + nw[aa].ToString() + "\t" + sw[aa].ToString() + "\t" + ew[aa].ToString() + "\t" + wi[aa].ToString() + "\t" + num.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
+                        if (debug) System.Console.Out.WriteLine("spc:   " + cnw.ToString() + "\t" + ssw.ToString() + "\t" + sew.ToString() + "\t" + swi.ToString() + "\t" + detectorChange.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
+                        if (debug) System.Console.Out.WriteLine("Model: " + nw[aa].ToString() + "\t" + sw[aa].ToString() + "\t" + ew[aa].ToString() + "\t" + wi[aa].ToString() + "\t" + detectorChange.ToString() + "\t" + preskip.ToString() + "\t" + postskip.ToString());
                         datb1 = new float[nw[aa]];
 
-                        num = nw1[aa];
+                        detectorChange = nw1[aa];
                         // The ordinary model is one pretreated spectrum with a coefficient per
                         // selected point.
                         if (!nr[aa])
                         {
                             for (int i = 0; i < cnw; i++) specta1[i] = (float)Math.Pow((double)specta1[i], (double)transx[aa]);
                             datb = specta1;
-                            datb = pretreat(specta1, 1, cnw, scatt[aa], der[aa, 0], der[aa, 1], der[aa, 2], der[aa, 3], der[aa, 4], signal[aa], mscmean[aa], emscmean[aa], ww[aa], num);
+                            datb = pretreat(specta1, 1, cnw, scatt[aa], der[aa, 0], der[aa, 1], der[aa, 2], der[aa, 3], der[aa, 4], signal[aa], mscmean[aa], emscmean[aa], ww[aa], detectorChange);
 
                             H = 0;
                             erg1 = b0[aa][0];
@@ -360,8 +360,8 @@ namespace Alligator
                             // smoothing settings.
                             for (int i = 0; i < fact[aa]; i++)
                             {
-                                dt1 = pretreat(specta1, 1, cnw, scatt[aa], 2, nder[aa][i], ngap[aa][i], nsm[aa][i], 0, 0, datb1, null, ww[aa], num);
-                                dt2 = pretreat(specta1, 1, cnw, scatt[aa], 2, dnder[aa][i], dngap[aa][i], dnsm[aa][i], 0, 0, datb1, null, ww[aa], num);
+                                dt1 = pretreat(specta1, 1, cnw, scatt[aa], 2, nder[aa][i], ngap[aa][i], nsm[aa][i], 0, 0, datb1, null, ww[aa], detectorChange);
+                                dt2 = pretreat(specta1, 1, cnw, scatt[aa], 2, dnder[aa][i], dngap[aa][i], dnsm[aa][i], 0, 0, datb1, null, ww[aa], detectorChange);
                                 erg1 = erg1 + (dt1[dp[aa][i] - 1] / dt2[dndp[aa][i] - 1] * bs[aa][i][0]);
                             }
                         }
@@ -456,7 +456,7 @@ namespace Alligator
                 float[] spect = new float[spc.nw];
                 float[] spectsg = new float[spc.nw];
                 float[] specta = new float[spc.nw];
-                int num;
+                int detectorChange;
                 l_erg = new float[spc.ns][][];
                 l_H = new float[spc.ns][][];
                 l_nH = new float[spc.ns][][];
@@ -481,37 +481,37 @@ namespace Alligator
                         for (int i = 0; i < spc.nw; i++) specta1[i] = specta[i];
                         float ssw = spc.sw, sew = spc.ew, swi = spc.wi;
                         int cnw = spc.nw;
-                        num = spc.nw1;
+                        detectorChange = spc.nw1;
 
                         if (std_flag[m])
                         {
                             // The original specta is passed, not specta1, so matching always
                             // starts from the raw copy.
-                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, num);
-                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; num = res.dcj;
+                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, detectorChange);
+                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; detectorChange = res.dcj;
                         }
 
                         if ((Math.Abs(sw[m] - ssw) >= 0.01) || (Math.Abs(sew - ew[m]) >= 0.01) || (Math.Abs(swi - wi[m]) >= 0.01))
                         {
-                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], num);
-                            specta1 = res.specta; num = res.dcj;
+                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], detectorChange);
+                            specta1 = res.specta; detectorChange = res.dcj;
                             cnw = nw[m]; ssw = sw[m]; sew = ew[m]; swi = wi[m];
                         }
 
-                        num = nw1[m];
-                        dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], num);
+                        detectorChange = nw1[m];
+                        dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], detectorChange);
 
-                        int num1 = 0;
+                        int reducedCount = 0;
                         // Counts the points used as SVM inputs. Example: cnw 10, preoffset 1,
-                        // postoffset 1, rf 2 selects k = 1, 3, 5, 7, so num1 = 4.
+                        // postoffset 1, rf 2 selects k = 1, 3, 5, 7, so reducedCount = 4.
                         for (int k = preoffset; k < cnw; k++)
                         {
-                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) num1++;
+                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) reducedCount++;
                         }
-                        double[] intab = new double[num1];
-                        for (int k = 0; k < num1; k++) intab[k] = dt1[k * rf[m] + preoffset];
+                        double[] intab = new double[reducedCount];
+                        for (int k = 0; k < reducedCount; k++) intab[k] = dt1[k * rf[m] + preoffset];
                         // The SVM is fed the selected pretreated points in order, and its input
-                        // length must equal num1.
+                        // length must equal reducedCount.
                         double erg1 = svm[m].Score(intab);
 
                         // The raw SVM score is offset by eqa_mean before the same slope and bias
@@ -541,7 +541,7 @@ namespace Alligator
                 float[] spect = new float[spc.nw];
                 float[] spectsg = new float[spc.nw];
                 float[] specta = new float[spc.nw];
-                int num;
+                int detectorChange;
                 l_erg = new float[spc.ns][][];
                 l_H = new float[spc.ns][][];
                 l_nH = new float[spc.ns][][];
@@ -565,40 +565,40 @@ namespace Alligator
                         float ssw = spc.sw, sew = spc.ew, swi = spc.wi;
                         int cnw = spc.nw;
                         double[] erg1;
-                        num = spc.nw1;
+                        detectorChange = spc.nw1;
                         float[] specta1 = new float[spc.nw];
 
                         for (int i = 0; i < cnw; i++) specta1[i] = specta[i];
 
                         if (std_flag[m])
                         {
-                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, num);
-                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; num = res.dcj;
+                            STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, detectorChange);
+                            specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; detectorChange = res.dcj;
                         }
 
                         if ((Math.Abs(sw[m] - ssw) >= 0.01) || (Math.Abs(sew - ew[m]) >= 0.01) || (Math.Abs(swi - wi[m]) >= 0.01))
                         {
-                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], num);
-                            specta1 = res.specta; num = res.dcj;
+                            STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], detectorChange);
+                            specta1 = res.specta; detectorChange = res.dcj;
                             cnw = nw[m]; ssw = sw[m]; sew = ew[m]; swi = wi[m];
                         }
 
-                        num = nw1[m];
-                        dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], num);
+                        detectorChange = nw1[m];
+                        dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], detectorChange);
 
                         double[] intab = null;
-                        int num1 = 0;
+                        int reducedCount = 0;
                         // The upper bound is spc.nw, but the cnw - postoffset test limits the
                         // count to the matched grid.
                         for (int k = preoffset; k < spc.nw; k++)
                         {
-                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) num1++;
+                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) reducedCount++;
                         }
-                        intab = new double[num1];
-                        for (int k = 0; k < num1; k++) intab[k] = dt1[k * rf[m] + preoffset];
+                        intab = new double[reducedCount];
+                        for (int k = 0; k < reducedCount; k++) intab[k] = dt1[k * rf[m] + preoffset];
                         // Each input is mapped from its training range [Minx, Maxx] to [0, 1].
                         // Example: Minx 0, Maxx 2, value 1 becomes 0.5.
-                        for (int k = 0; k < num1; k++) intab[k] = Accord.Math.Vector.Scale(intab[k], new Accord.DoubleRange(Minx[m][k], Maxx[m][k]), new Accord.DoubleRange(0, 1));
+                        for (int k = 0; k < reducedCount; k++) intab[k] = Accord.Math.Vector.Scale(intab[k], new Accord.DoubleRange(Minx[m][k], Maxx[m][k]), new Accord.DoubleRange(0, 1));
 
                         // The network output is mapped back from [0, 1] to the response range
                         // [YMin, YMax] before slope and bias.
@@ -625,7 +625,7 @@ namespace Alligator
         public int calculateDA(Spectra spc)
         {
             running = true;
-            int num;
+            int detectorChange;
             float[] spect = new float[spc.nw];
             float[] spectsg = new float[spc.nw];
             float[] specta = new float[spc.nw];
@@ -655,27 +655,27 @@ namespace Alligator
 
                     int cnw = spc.nw;
                     float ssw = spc.sw, sew = spc.ew, swi = spc.wi;
-                    num = spc.nw1;
+                    detectorChange = spc.nw1;
                     float[] specta1 = new float[spc.nw];
 
                     for (int k = 0; k < cnw; k++) specta1[k] = specta[k];
 
                     if (std_flag[m])
                     {
-                        STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, num);
-                        specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; num = res.dcj;
+                        STDans res = matchstdspc(specta, spc.sw, spc.ew, spc.wi, spc.nw, m, cnw, ssw, sew, swi, detectorChange);
+                        specta1 = res.specta; cnw = res.wave; ssw = res.ssw; sew = res.sew; swi = res.swi; detectorChange = res.dcj;
                     }
 
                     if ((Math.Abs(sw[m] - ssw) >= 0.01) || (Math.Abs(sew - ew[m]) >= 0.01) || (Math.Abs(swi - wi[m]) >= 0.01))
                     {
-                        STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], num);
-                        specta1 = res.specta; num = res.dcj;
+                        STDans res = SpLine(specta1, ssw, swi, cnw, sw[m], wi[m], nw[m], detectorChange);
+                        specta1 = res.specta; detectorChange = res.dcj;
                         cnw = nw[m]; ssw = sw[m]; sew = ew[m]; swi = wi[m];
                     }
 
-                    num = nw1[m];
+                    detectorChange = nw1[m];
 
-                    dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], num);
+                    dt1 = pretreat(specta1, 1, cnw, scatt[m], der[m, 0], der[m, 1], der[m, 2], der[m, 3], der[m, 4], signal[m], mscmean[m], emscmean[m], ww[m], detectorChange);
 
                     double[] intab = null;
                     // For models built on PCA scores, the inputs are the global PCA scores rather
@@ -707,13 +707,13 @@ namespace Alligator
                     }
                     else
                     {
-                        int num1 = 0;
+                        int reducedCount = 0;
                         for (int k = preoffset; k < spc.nw; k++)
                         {
-                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) num1++;
+                            if ((k - preoffset) % rf[m] == 0 && k < (cnw - postoffset)) reducedCount++;
                         }
-                        intab = new double[num1];
-                        for (int k = 0; k < num1; k++) intab[k] = dt1[k * rf[m] + preoffset];
+                        intab = new double[reducedCount];
+                        for (int k = 0; k < reducedCount; k++) intab[k] = dt1[k * rf[m] + preoffset];
                     }
                     if (subtype[m] == "SVM")
                     {
