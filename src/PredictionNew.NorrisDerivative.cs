@@ -24,7 +24,7 @@ namespace Alligator
             // in the output.
             float[] Y = new float[wave];
 
-            int j, num;
+            int j;
             // number is the working length. Every loop is bounded by it, not by X1.Length, so
             // samples past wave are neither read nor changed.
             int number = wave;
