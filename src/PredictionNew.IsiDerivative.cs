@@ -165,7 +165,6 @@ namespace Alligator
                             // Width two averages a point with its right neighbour only. Nothing is
                             // read to the left, so the leading margin does not grow. The trailing
                             // margin grows by one so that i + 1 stays inside the filled span.
-                            preoffset = preoffset;
                             postoffset++;
                             int start = preoffset;
                             int end = last - postoffset;
@@ -762,7 +761,6 @@ namespace Alligator
                         {
                             // As in the first pass, width two reads only i and i + 1. The leading
                             // margin stays, and postoffset grows by one.
-                            preoffset = preoffset;
                             postoffset++;
                             int start = preoffset;
                             int end = last - postoffset;

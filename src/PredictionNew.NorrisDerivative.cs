@@ -58,7 +58,6 @@ namespace Alligator
                 // a margin, so the last entry stays zero.
                 case 200:
 
-                    preoffset = preoffset;
                     postoffset = postoffset + 1;
 
                     for (j = preoffset; j < number - postoffset; j++)
