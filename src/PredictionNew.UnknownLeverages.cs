@@ -8,42 +8,42 @@ namespace Alligator
         private HValues getHValues(PLShome pls, double[][] inputt, double[][] inputs, int factors, int startfactors)
         {
             HValues hv = new HValues();
-            hv.gH = new double[(int)inputt.GetLength(0)];
-            hv.gHs = new double[(int)inputt.GetLength(0)][];
+            hv.gH = new double[inputt.GetLength(0)];
+            hv.gHs = new double[inputt.GetLength(0)][];
             for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                hv.gHs[i] = new double[(int)factors];
+                hv.gHs[i] = new double[factors];
             }
-            hv.nH = new double[(int)inputt.GetLength(0)][];
+            hv.nH = new double[inputt.GetLength(0)][];
             for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                hv.nH[i] = new double[(int)10];
+                hv.nH[i] = new double[10];
             }
-            hv.nHs = new double[(int)inputt.GetLength(0)][];
+            hv.nHs = new double[inputt.GetLength(0)][];
             for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                hv.nHs[i] = new double[(int)factors];
+                hv.nHs[i] = new double[factors];
             }
-            hv.nN = new int[(int)inputt.GetLength(0)][];
+            hv.nN = new int[inputt.GetLength(0)][];
             for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                hv.nN[i] = new int[(int)10];
+                hv.nN[i] = new int[10];
             }
 
-            double[][] Trn = new double[(int)inputt.GetLength(0)][];
-            double[] HT2Trn = new double[(int)inputt.GetLength(0)];
-            double[] svr = new double[(int)factors];
+            double[][] Trn = new double[inputt.GetLength(0)][];
+            double[] HT2Trn = new double[inputt.GetLength(0)];
+            double[] svr = new double[factors];
 
-            for (int i = 0; i < (int)inputt.GetLength(0); i++)
+            for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                Trn[i] = new double[(int)factors];
-                for (int J = 0; J < (int)factors; J++)
+                Trn[i] = new double[factors];
+                for (int J = 0; J < factors; J++)
                 {
-                    for (int K = 0; K < (int)pls.NumberOfInputs; K++)
+                    for (int K = 0; K < pls.NumberOfInputs; K++)
                     {
                         Trn[i][J] = Trn[i][J] + inputt[i][K] * pls.Weights[K, J];
                     }
-                    for (int K = 0; K < (int)pls.NumberOfInputs; K++)
+                    for (int K = 0; K < pls.NumberOfInputs; K++)
                     {
                         // Deflation overwrites the caller's inputt rows in place, so the same
                         // arrays cannot be passed in again expecting the original values.
@@ -52,17 +52,17 @@ namespace Alligator
                 }
             }
 
-            double[][] Prd = new double[(int)inputs.GetLength(0)][];
-            for (int i = 0; i < (int)inputs.GetLength(0); i++)
+            double[][] Prd = new double[inputs.GetLength(0)][];
+            for (int i = 0; i < inputs.GetLength(0); i++)
             {
-                Prd[i] = new double[(int)factors];
-                for (int J = 0; J < (int)factors; J++)
+                Prd[i] = new double[factors];
+                for (int J = 0; J < factors; J++)
                 {
-                    for (int K = 0; K < (int)pls.NumberOfInputs; K++)
+                    for (int K = 0; K < pls.NumberOfInputs; K++)
                     {
                         Prd[i][J] = Prd[i][J] + inputs[i][K] * pls.Weights[K, J];
                     }
-                    for (int K = 0; K < (int)pls.NumberOfInputs; K++)
+                    for (int K = 0; K < pls.NumberOfInputs; K++)
                     {
                         // This deflates the caller's inputs rows in place, the same way as inputt.
                         inputs[i][K] = inputs[i][K] - Prd[i][J] * pls.Loadings[K, J];
@@ -73,28 +73,28 @@ namespace Alligator
             // svr holds each factor's mean squared score over the inputs rows only, taken about
             // zero rather than the mean. It scales both sets, so a factor whose inputs scores are
             // all zero yields infinity or NaN below.
-            for (int j = 0; j < (int)factors; j++)
+            for (int j = 0; j < factors; j++)
             {
-                for (int i = 0; i < (int)inputs.GetLength(0); i++)
+                for (int i = 0; i < inputs.GetLength(0); i++)
                 {
                     svr[j] = svr[j] + Prd[i][j] * Prd[i][j];
                 }
-                svr[j] = svr[j] / (int)inputs.GetLength(0);
+                svr[j] = svr[j] / inputs.GetLength(0);
             }
 
-            for (int i = 0; i < (int)inputt.GetLength(0); i++)
+            for (int i = 0; i < inputt.GetLength(0); i++)
             {
-                double[] HTr = new double[(int)factors];
+                double[] HTr = new double[factors];
                 double sumgH = 0;
                 // Each entry is the running sum over factors 0..j divided by j + 1, so with j = 2
                 // and terms 0.4, 0.8 and 0.3 it holds 1.5 / 3 = 0.5.
-                for (int j = 0; j < (int)factors; j++)
+                for (int j = 0; j < factors; j++)
                 {
                     HTr[j] = HTr[j] + Trn[i][j] * Trn[i][j] / svr[j];
                     sumgH = sumgH + HTr[j];
                     hv.gHs[i][j] = sumgH / (j + 1);
                 }
-                for (int j = startfactors - 1; j < (int)factors; j++)
+                for (int j = startfactors - 1; j < factors; j++)
                 {
                     HT2Trn[i] = HT2Trn[i] + hv.gHs[i][j] * hv.gHs[i][j];
                 }
@@ -105,7 +105,7 @@ namespace Alligator
                 hv.gH[i] = (double)Math.Sqrt(HT2Trn[i]);
             }
 
-            for (int k = 0; k < (int)inputt.GetLength(0); k++)
+            for (int k = 0; k < inputt.GetLength(0); k++)
             {
                 double minni = 100000;
                 int poss = 0;
@@ -113,7 +113,7 @@ namespace Alligator
                 {
                     minni = 100000;
                     poss = 0;
-                    for (int i = 0; i < (int)inputs.GetLength(0); i++)
+                    for (int i = 0; i < inputs.GetLength(0); i++)
                     {
                         double priem = 0;
                         // Factors 0..j are summed, and the divisor is their count j + 1.
@@ -135,7 +135,7 @@ namespace Alligator
                 }
                 minni = 100000;
                 poss = 0;
-                for (int i = 0; i < (int)inputs.GetLength(0); i++)
+                for (int i = 0; i < inputs.GetLength(0); i++)
                 {
                     double priem = 0;
                     for (int l = startfactors - 1; l < factors; l++)
