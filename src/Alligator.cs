@@ -656,13 +656,13 @@ namespace Alligator
                     nmdl.fact[i] = plsmodels.ElementAt<PLSModel>(i).factors.Count;
                     for (int k = 0; k < 5; k++)
                     {
-                        nmdl.der[i, k] = (int)plsmodels.ElementAt<PLSModel>(i).Der[k];
+                        nmdl.der[i, k] = plsmodels.ElementAt<PLSModel>(i).Der[k];
                     }
                     if (plsmodels.ElementAt<PLSModel>(i).Der2 != null)
                     {
                         for (int k = 0; k < 5; k++)
                         {
-                            nmdl.der2[i, k] = (int)plsmodels.ElementAt<PLSModel>(i).Der2[k];
+                            nmdl.der2[i, k] = plsmodels.ElementAt<PLSModel>(i).Der2[k];
                         }
                     }
                     if (nmdl.scatt[i] == (int)ScatterType.MSC)
@@ -890,13 +890,13 @@ namespace Alligator
                 nmdl.yUnit[i] = mlrmodels.ElementAt(i).yUnit;
                 for (int k = 0; k < 5; k++)
                 {
-                    nmdl.der[i, k] = (int)mlrmodels.ElementAt(i).Der[k];
+                    nmdl.der[i, k] = mlrmodels.ElementAt(i).Der[k];
                 }
                 if (mlrmodels.ElementAt(i).Der2 != null)
                 {
                     for (int k = 0; k < 5; k++)
                     {
-                        nmdl.der2[i, k] = (int)mlrmodels.ElementAt(i).Der2[k];
+                        nmdl.der2[i, k] = mlrmodels.ElementAt(i).Der2[k];
                     }
                 }
                 if (nmdl.scatt[i] == (int)ScatterType.MSC)
@@ -1204,7 +1204,7 @@ namespace Alligator
                 nmdl.subtype[i] = localmodels.ElementAt(i).SubType;
                 for (int j = 0; j < 5; j++)
                 {
-                    nmdl.der[i, j] = (int)localmodels.ElementAt<LOCALModel>(i).Der[j];
+                    nmdl.der[i, j] = localmodels.ElementAt<LOCALModel>(i).Der[j];
                 }
                 if (nmdl.scatt[i] == (int)ScatterType.MSC)
                 {
@@ -1322,7 +1322,7 @@ namespace Alligator
                 nmdl.ww2[i] = svmmodels.ElementAt<SVMModel>(i).Scatter2WW;
                 for (int j = 0; j < 5; j++)
                 {
-                    nmdl.der[i, j] = (int)svmmodels.ElementAt<SVMModel>(i).Der[j];
+                    nmdl.der[i, j] = svmmodels.ElementAt<SVMModel>(i).Der[j];
                 }
                 if (nmdl.scatt[i] == (int)ScatterType.MSC)
                 {
@@ -1423,7 +1423,7 @@ namespace Alligator
                 nmdl.ww2[i] = annmodels.ElementAt<ANNModel>(i).Scatter2WW;
                 for (int j = 0; j < 5; j++)
                 {
-                    nmdl.der[i, j] = (int)annmodels.ElementAt<ANNModel>(i).Der[j];
+                    nmdl.der[i, j] = annmodels.ElementAt<ANNModel>(i).Der[j];
                 }
                 if (nmdl.scatt[i] == (int)ScatterType.MSC)
                 {
@@ -1639,13 +1639,13 @@ namespace Alligator
                 nmdl.signal2[i] = damodels.ElementAt<DAModel>(i).Signal2;
                 for (int j = 0; j < 5; j++)
                 {
-                    nmdl.der[i, j] = (int)damodels.ElementAt<DAModel>(i).Der[j];
+                    nmdl.der[i, j] = damodels.ElementAt<DAModel>(i).Der[j];
                 }
                 if (damodels.ElementAt<DAModel>(i).Der2 != null)
                 {
                     for (int j = 0; j < 5; j++)
                     {
-                        nmdl.der2[i, j] = (int)damodels.ElementAt<DAModel>(i).Der2[j];
+                        nmdl.der2[i, j] = damodels.ElementAt<DAModel>(i).Der2[j];
                     }
                 }
                 if (nmdl.scatt[i] == (int)ScatterType.MSC)
