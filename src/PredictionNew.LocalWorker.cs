@@ -353,9 +353,9 @@ namespace Alligator
 							}
 						}
 						int inRangeCount = 0;
-						for (int aa = preoffset; aa < nw[k]; aa++)
+						for (int point = preoffset; point < nw[k]; point++)
 						{
-							if ((aa - preoffset) % rf[k] == 0 && aa < nw[k] - postoffset && sw + aa * wi >= range[k][0] && sw + aa * wi <= range[k][5] && (!(sw + aa * wi > range[k][1]) || !(sw + aa * wi < range[k][2])) && (!(sw + aa * wi > range[k][3]) || !(sw + aa * wi < range[k][4])))
+							if ((point - preoffset) % rf[k] == 0 && point < nw[k] - postoffset && sw + point * wi >= range[k][0] && sw + point * wi <= range[k][5] && (!(sw + point * wi > range[k][1]) || !(sw + point * wi < range[k][2])) && (!(sw + point * wi > range[k][3]) || !(sw + point * wi < range[k][4])))
 							{
 								inRangeCount++;
 							}
@@ -366,15 +366,15 @@ namespace Alligator
 						}
 						if (debug)
 						{
-							for (int ab = 0; ab < 10; ab++)
+							for (int column = 0; column < 10; column++)
 							{
-								Console.Out.Write(ab + 1 + "\t");
+								Console.Out.Write(column + 1 + "\t");
 							}
 						}
 						float[] reducedUnknown = new float[reducedCount];
-						for (int ad = 0; ad < reducedCount; ad++)
+						for (int point = 0; point < reducedCount; point++)
 						{
-							reducedUnknown[ad] = pretreatedUnknown[ad * rf[k] + preoffset];
+							reducedUnknown[point] = pretreatedUnknown[point * rf[k] + preoffset];
 						}
 						if (debug)
 						{
@@ -386,11 +386,11 @@ namespace Alligator
 						}
 						float[] unknownInRange = new float[inRangeCount];
 						int inRangePosition = 0;
-						for (int ae = preoffset; ae < nw[k]; ae++)
+						for (int point = preoffset; point < nw[k]; point++)
 						{
-							if ((ae - preoffset) % rf[k] == 0 && ae < nw[k] - postoffset && sw + ae * wi >= range[k][0] && sw + ae * wi <= range[k][5] && (!(sw + ae * wi > range[k][1]) || !(sw + ae * wi < range[k][2])) && (!(sw + ae * wi > range[k][3]) || !(sw + ae * wi < range[k][4])))
+							if ((point - preoffset) % rf[k] == 0 && point < nw[k] - postoffset && sw + point * wi >= range[k][0] && sw + point * wi <= range[k][5] && (!(sw + point * wi > range[k][1]) || !(sw + point * wi < range[k][2])) && (!(sw + point * wi > range[k][3]) || !(sw + point * wi < range[k][4])))
 							{
-								unknownInRange[inRangePosition] = pretreatedUnknown[ae];
+								unknownInRange[inRangePosition] = pretreatedUnknown[point];
 								inRangePosition++;
 							}
 						}
@@ -428,47 +428,47 @@ namespace Alligator
 							// stay reducedCount.
 							if (!libraryReduced)
 							{
-								for (int ad = 0; ad < reducedCount; ad++)
+								for (int point = 0; point < reducedCount; point++)
 								{
-									librarySample.Inn[ad] = librarySpectra[sampleIndex, ad * rf[k] + preoffset];
-									if (!(sw + (ad * rf[k] + preoffset) * wi < range[k][0]) && !(sw + (ad * rf[k] + preoffset) * wi > range[k][5]) && (!(sw + (ad * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (ad * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (ad * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (ad * rf[k] + preoffset) * wi < range[k][4])))
+									librarySample.Inn[point] = librarySpectra[sampleIndex, point * rf[k] + preoffset];
+									if (!(sw + (point * rf[k] + preoffset) * wi < range[k][0]) && !(sw + (point * rf[k] + preoffset) * wi > range[k][5]) && (!(sw + (point * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (point * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][4])))
 									{
 										continue;
 									}
-									librarySample.Inn[ad] = 0.0;
+									librarySample.Inn[point] = 0.0;
 								}
 							}
 							else
 							{
-								for (int ad = 0; ad < reducedCount; ad++)
+								for (int point = 0; point < reducedCount; point++)
 								{
-									librarySample.Inn[ad] = librarySpectra[sampleIndex, ad];
-									if (!(sw + (ad * rf[k] + preoffset) * wi < range[k][0]) && !(sw + (ad * rf[k] + preoffset) * wi > range[k][5]) && (!(sw + (ad * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (ad * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (ad * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (ad * rf[k] + preoffset) * wi < range[k][4])))
+									librarySample.Inn[point] = librarySpectra[sampleIndex, point];
+									if (!(sw + (point * rf[k] + preoffset) * wi < range[k][0]) && !(sw + (point * rf[k] + preoffset) * wi > range[k][5]) && (!(sw + (point * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (point * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][4])))
 									{
 										continue;
 									}
-									librarySample.Inn[ad] = 0.0;
+									librarySample.Inn[point] = 0.0;
 								}
 							}
 							sampleInRangeCount = 0;
 							if (!libraryReduced)
 							{
-								for (int ae = preoffset; ae < nw[k]; ae++)
+								for (int point = preoffset; point < nw[k]; point++)
 								{
-									if ((ae - preoffset) % rf[k] == 0 && ae < nw[k] - postoffset && sw + ae * wi >= range[k][0] && sw + ae * wi <= range[k][5] && (!(sw + ae * wi > range[k][1]) || !(sw + ae * wi < range[k][2])) && (!(sw + ae * wi > range[k][3]) || !(sw + ae * wi < range[k][4])))
+									if ((point - preoffset) % rf[k] == 0 && point < nw[k] - postoffset && sw + point * wi >= range[k][0] && sw + point * wi <= range[k][5] && (!(sw + point * wi > range[k][1]) || !(sw + point * wi < range[k][2])) && (!(sw + point * wi > range[k][3]) || !(sw + point * wi < range[k][4])))
 									{
-										librarySample.Inn2[sampleInRangeCount] = librarySpectra[sampleIndex, ae];
+										librarySample.Inn2[sampleInRangeCount] = librarySpectra[sampleIndex, point];
 										sampleInRangeCount++;
 									}
 								}
 							}
 							else
 							{
-								for (int ae = 0; ae < reducedCount; ae++)
+								for (int point = 0; point < reducedCount; point++)
 								{
-									if (sw + (ae * rf[k] + preoffset) * wi >= range[k][0] && sw + (ae * rf[k] + preoffset) * wi <= range[k][5] && (!(sw + (ae * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (ae * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (ae * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (ae * rf[k] + preoffset) * wi < range[k][4])))
+									if (sw + (point * rf[k] + preoffset) * wi >= range[k][0] && sw + (point * rf[k] + preoffset) * wi <= range[k][5] && (!(sw + (point * rf[k] + preoffset) * wi > range[k][1]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][2])) && (!(sw + (point * rf[k] + preoffset) * wi > range[k][3]) || !(sw + (point * rf[k] + preoffset) * wi < range[k][4])))
 									{
-										librarySample.Inn2[sampleInRangeCount] = librarySpectra[sampleIndex, ae];
+										librarySample.Inn2[sampleInRangeCount] = librarySpectra[sampleIndex, point];
 										sampleInRangeCount++;
 									}
 								}
@@ -482,9 +482,9 @@ namespace Alligator
 							else if (SelectionRule[k] == 1)
 							{
 								double pre = 0.0;
-								for (int af = 0; af < sampleInRangeCount; af++)
+								for (int point = 0; point < sampleInRangeCount; point++)
 								{
-									pre += (librarySamples[sampleIndex].Inn2[af] - unknownInRange[af]) * (librarySamples[sampleIndex].Inn2[af] - unknownInRange[af]);
+									pre += (librarySamples[sampleIndex].Inn2[point] - unknownInRange[point]) * (librarySamples[sampleIndex].Inn2[point] - unknownInRange[point]);
 								}
 								librarySamples[sampleIndex].Pre = pre;
 							}
@@ -543,67 +543,67 @@ namespace Alligator
 						double[][] plsOutputs = new double[NoSamples[k]][];
 						double[][] serieInputs = null;
 						double[][] serieOutputs = null;
-						for (int ag = 0; ag < neighbours.Count; ag++)
+						for (int neighbour = 0; neighbour < neighbours.Count; neighbour++)
 						{
-							plsInputs[ag] = neighbours.ElementAt(ag).Inn;
-							plsOutputs[ag] = new double[1];
-							plsOutputs[ag][0] = neighbours.ElementAt(ag).Out;
+							plsInputs[neighbour] = neighbours.ElementAt(neighbour).Inn;
+							plsOutputs[neighbour] = new double[1];
+							plsOutputs[neighbour][0] = neighbours.ElementAt(neighbour).Out;
 							if (b_DetailedLOCALOutput)
 							{
-								sheet.Cell(ag + 7, i * 5 + 1).Value = neighbours.ElementAt(ag).Name;
-								sheet.Cell(ag + 7, i * 5 + 2).Value = neighbours.ElementAt(ag).ID;
-								sheet.Cell(ag + 7, i * 5 + 3).Value = Math.Round(neighbours.ElementAt(ag).Out, 3);
-								sheet.Cell(ag + 7, i * 5 + 4).Value = Math.Round(neighbours.ElementAt(ag).Pre, 5);
+								sheet.Cell(neighbour + 7, i * 5 + 1).Value = neighbours.ElementAt(neighbour).Name;
+								sheet.Cell(neighbour + 7, i * 5 + 2).Value = neighbours.ElementAt(neighbour).ID;
+								sheet.Cell(neighbour + 7, i * 5 + 3).Value = Math.Round(neighbours.ElementAt(neighbour).Out, 3);
+								sheet.Cell(neighbour + 7, i * 5 + 4).Value = Math.Round(neighbours.ElementAt(neighbour).Pre, 5);
 							}
 						}
 						if (serie != null)
 						{
 							serieInputs = new double[serie.Ns][];
 							serieOutputs = new double[serie.Ns][];
-							for (int ah = 0; ah < serie.Ns; ah++)
+							for (int row = 0; row < serie.Ns; row++)
 							{
-								serieInputs[ah] = new double[reducedCount];
-								serieOutputs[ah] = new double[1];
-								for (int ai = 0; ai < reducedCount; ai++)
+								serieInputs[row] = new double[reducedCount];
+								serieOutputs[row] = new double[1];
+								for (int point = 0; point < reducedCount; point++)
 								{
-									serieInputs[ah][ai] = serieSpectra[ah, ai * rf[k] + preoffset];
-									if (sw + (ai * rf[k] + preoffset) * wi < range[k][0] || sw + (ai * rf[k] + preoffset) * wi > range[k][5] || (sw + (ai * rf[k] + preoffset) * wi > range[k][1] && sw + (ai * rf[k] + preoffset) * wi < range[k][2]) || (sw + (ai * rf[k] + preoffset) * wi > range[k][3] && sw + (ai * rf[k] + preoffset) * wi < range[k][4]))
+									serieInputs[row][point] = serieSpectra[row, point * rf[k] + preoffset];
+									if (sw + (point * rf[k] + preoffset) * wi < range[k][0] || sw + (point * rf[k] + preoffset) * wi > range[k][5] || (sw + (point * rf[k] + preoffset) * wi > range[k][1] && sw + (point * rf[k] + preoffset) * wi < range[k][2]) || (sw + (point * rf[k] + preoffset) * wi > range[k][3] && sw + (point * rf[k] + preoffset) * wi < range[k][4]))
 									{
-										serieInputs[ah][ai] = 0.0;
+										serieInputs[row][point] = 0.0;
 									}
 								}
-								serieOutputs[ah][0] = 0.0;
+								serieOutputs[row][0] = 0.0;
 							}
 							HashSet<string> hashSet = new HashSet<string>();
-							for (int aj = 0; aj < serie.samples.Count; aj++)
+							for (int row = 0; row < serie.samples.Count; row++)
 							{
-								hashSet.Add(serie.samples[aj].Name);
+								hashSet.Add(serie.samples[row].Name);
 							}
 							// Each repeat series is centred per sample name by subtracting that
 							// name's mean spectrum, so only within-sample variation remains. The
 							// targets serieOutputs are zero.
-							for (int ak = 0; ak < hashSet.Count; ak++)
+							for (int nameIndex = 0; nameIndex < hashSet.Count; nameIndex++)
 							{
 								double[] nameMean = new double[reducedCount];
 								int nameCount = 0;
-								for (int al = 0; al < serieInputs.GetLength(0); al++)
+								for (int row = 0; row < serieInputs.GetLength(0); row++)
 								{
-									if (hashSet.ElementAt(ak) == serie.samples[al].Name)
+									if (hashSet.ElementAt(nameIndex) == serie.samples[row].Name)
 									{
-										for (int am = 0; am < reducedCount; am++)
+										for (int point = 0; point < reducedCount; point++)
 										{
-											nameMean[am] += serieInputs[al][am];
+											nameMean[point] += serieInputs[row][point];
 										}
 										nameCount++;
 									}
 								}
-								for (int an = 0; an < reducedCount; an++)
+								for (int point = 0; point < reducedCount; point++)
 								{
-									nameMean[an] /= nameCount;
+									nameMean[point] /= nameCount;
 								}
 								for (int row = 0; row < serieInputs.GetLength(0); row++)
 								{
-									if (hashSet.ElementAt(ak) == serie.samples[row].Name)
+									if (hashSet.ElementAt(nameIndex) == serie.samples[row].Name)
 									{
 										for (int point = 0; point < reducedCount; point++)
 										{
@@ -620,15 +620,15 @@ namespace Alligator
 						}
 						// One pass more than OutlierPasses[k]. Passes before the last may drop
 						// outliers and refit, and the loop ends early on the first pass that flags
-						// nothing. The last pass only reports, because flagging is skipped when ao
+						// nothing. The last pass only reports, because flagging is skipped when pass
 						// equals OutlierPasses[k].
-						for (int ao = 0; ao < OutlierPasses[k] + 1; ao++)
+						for (int pass = 0; pass < OutlierPasses[k] + 1; pass++)
 						{
 							if (debug)
 							{
 								Console.Out.WriteLine("3");
 							}
-							timings = timings + "outlier " + (ao + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
+							timings = timings + "outlier " + (pass + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
 							bool outlierFound = false;
 							// Each pass takes NoSamples[k] neighbours, or all that are left when the
 							// library has fewer samples with lab data or removals took some.
@@ -638,19 +638,19 @@ namespace Alligator
 							unknownInputs[0] = new double[reducedCount];
 							plsInputs = new double[sampleCount][];
 							plsOutputs = new double[sampleCount][];
-							for (int ap = 0; ap < sampleCount; ap++)
+							for (int neighbour = 0; neighbour < sampleCount; neighbour++)
 							{
-								plsInputs[ap] = new double[reducedCount];
-								for (int aq = 0; aq < reducedCount; aq++)
+								plsInputs[neighbour] = new double[reducedCount];
+								for (int point = 0; point < reducedCount; point++)
 								{
-									plsInputs[ap][aq] = neighbours.ElementAt(ap).Inn[aq];
+									plsInputs[neighbour][point] = neighbours.ElementAt(neighbour).Inn[point];
 								}
-								plsOutputs[ap] = new double[1];
-								plsOutputs[ap][0] = neighbours.ElementAt(ap).Out;
+								plsOutputs[neighbour] = new double[1];
+								plsOutputs[neighbour][0] = neighbours.ElementAt(neighbour).Out;
 							}
-							for (int ar = 0; ar < reducedCount; ar++)
+							for (int point = 0; point < reducedCount; point++)
 							{
-								unknownInputs[0][ar] = reducedUnknown[ar];
+								unknownInputs[0][point] = reducedUnknown[point];
 							}
 							double[][] unknownOutputs = new double[1][] { new double[1] };
 							double[] spectralMean = null;
@@ -670,21 +670,21 @@ namespace Alligator
 							{
 								double[][] extendedInputs = new double[serie.Ns + plsInputs.GetLength(0)][];
 								double[][] extendedOutputs = new double[serie.Ns + plsInputs.GetLength(0)][];
-								for (int at = 0; at < plsInputs.GetLength(0); at++)
+								for (int row = 0; row < plsInputs.GetLength(0); row++)
 								{
-									extendedInputs[at] = new double[reducedCount];
-									extendedOutputs[at] = new double[1];
-									for (int au = 0; au < reducedCount; au++)
+									extendedInputs[row] = new double[reducedCount];
+									extendedOutputs[row] = new double[1];
+									for (int point = 0; point < reducedCount; point++)
 									{
-										extendedInputs[at][au] = plsInputs[at][au];
+										extendedInputs[row][point] = plsInputs[row][point];
 									}
-									extendedOutputs[at][0] = plsOutputs[at][0];
+									extendedOutputs[row][0] = plsOutputs[row][0];
 								}
-								for (int av = 0; av < serie.Ns; av++)
+								for (int row = 0; row < serie.Ns; row++)
 								{
-									extendedInputs[av + plsInputs.GetLength(0)] = new double[reducedCount];
-									extendedOutputs[av + plsInputs.GetLength(0)] = new double[1];
-									for (int aw = 0; aw < reducedCount; aw++)
+									extendedInputs[row + plsInputs.GetLength(0)] = new double[reducedCount];
+									extendedOutputs[row + plsInputs.GetLength(0)] = new double[1];
+									for (int point = 0; point < reducedCount; point++)
 									{
 										// Repeat-series rows are scaled by rfactor[k] times
 										// sqrt((neighbours - 11) / (series rows - 1)). For
@@ -692,9 +692,9 @@ namespace Alligator
 										// is rfactor * sqrt(28/8) ≈ 1.87 * rfactor. With 11 or
 										// fewer neighbours the root is of zero or a negative
 										// number, giving 0 or NaN.
-										extendedInputs[av + plsInputs.GetLength(0)][aw] = serieInputs[av][aw] * rfactor[k] * Math.Sqrt((double)(plsInputs.GetLength(0) - 10 - 1) / (double)(serieInputs.GetLength(0) - 1));
+										extendedInputs[row + plsInputs.GetLength(0)][point] = serieInputs[row][point] * rfactor[k] * Math.Sqrt((double)(plsInputs.GetLength(0) - 10 - 1) / (double)(serieInputs.GetLength(0) - 1));
 									}
-									extendedOutputs[av + plsInputs.GetLength(0)][0] = serieOutputs[av][0];
+									extendedOutputs[row + plsInputs.GetLength(0)][0] = serieOutputs[row][0];
 								}
 								plsInputs = extendedInputs;
 								plsOutputs = extendedOutputs;
@@ -702,9 +702,9 @@ namespace Alligator
 							timings = timings + "PLS " + (k + 1) + ": " + string.Format("{0:mm:ss.ff}", DateTime.Now) + "\n";
 							PLShome pls = null;
 							double[][] fittedByFactor = new double[inputs.GetLength(0)][];
-							for (int ax = 0; ax < inputs.GetLength(0); ax++)
+							for (int row = 0; row < inputs.GetLength(0); row++)
 							{
-								fittedByFactor[ax] = new double[FStopFactor[k]];
+								fittedByFactor[row] = new double[FStopFactor[k]];
 							}
 							HValues neighbourLeverage = default(HValues);
 							HValues unknownLeverage = default(HValues);
@@ -714,23 +714,23 @@ namespace Alligator
 							meanCenter(unknownInputs, unknownOutputs, spectralMean, labMean, reducedCount);
 							double meanSquaredError = 0.0;
 							pls = new PLShome(plsInputs, plsOutputs, FStopFactor[k], plsMode);
-							for (int ay = 0; ay < FStopFactor[k]; ay++)
+							for (int factor = 0; factor < FStopFactor[k]; factor++)
 							{
-								double[][] fitted = pls.Transform(inputs, ay);
+								double[][] fitted = pls.Transform(inputs, factor);
 								double loss = new SquareLoss(outputs).Loss(fitted);
-								double[][] unknownFitted = pls.Transform(unknownInputs, ay);
-								for (int az = 0; az < inputs.GetLength(0); az++)
+								double[][] unknownFitted = pls.Transform(unknownInputs, factor);
+								for (int row = 0; row < inputs.GetLength(0); row++)
 								{
-									fittedByFactor[az][ay] = fitted[az][0];
+									fittedByFactor[row][factor] = fitted[row][0];
 								}
-								if (ay >= FStartFactor[k] - 1 && ay < FStopFactor[k])
+								if (factor >= FStartFactor[k] - 1 && factor < FStopFactor[k])
 								{
 									meanSquaredError += loss;
 								}
-								// Each factor count ay stores its own prediction, with the lab
+								// Each factor index stores its own prediction, with the lab
 								// mean labMean added back, because centring removed it. Slot 0 is
 								// overwritten below by the averaged result.
-								l_erg[i][k][ay] = (float)(unknownFitted[0][0] + labMean);
+								l_erg[i][k][factor] = (float)(unknownFitted[0][0] + labMean);
 							}
 							unknownLeverage = getHValues(pls, unknownInputs, inputs, FStopFactor[k], FStartFactor[k]);
 							neighbourLeverage = getHValues(pls, inputs, FStopFactor[k], FStartFactor[k]);
@@ -739,30 +739,30 @@ namespace Alligator
 							// StartFactor to StopFactor, both 1-based. For example, with start 3
 							// and stop 5 it averages slots 2, 3 and 4. It then applies slope about
 							// eqa_mean, then bias: y' = y*slope - mean*(slope-1) + bias.
-							for (int ba = StartFactor[k] - 1; ba < StopFactor[k]; ba++)
+							for (int factor = StartFactor[k] - 1; factor < StopFactor[k]; factor++)
 							{
-								predictionSum += (double)l_erg[i][k][ba];
+								predictionSum += (double)l_erg[i][k][factor];
 							}
 							l_erg[i][k][0] = (float)(predictionSum / (double)(StopFactor[k] - StartFactor[k] + 1));
 							l_erg[i][k][0] = l_erg[i][k][0] * slope[k] - eqa_mean[k] * (slope[k] - 1f);
 							l_erg[i][k][0] = l_erg[i][k][0] + bias[k];
 							l_H[i][k][0] = 0f;
 							l_nH[i][k][0] = 0f;
-							for (int bb = StartFactor[k] - 1; bb < StopFactor[k]; bb++)
+							for (int factor = StartFactor[k] - 1; factor < StopFactor[k]; factor++)
 							{
 								// gH and nH are combined as the RMS over the same factor range, so
 								// one large factor dominates less than a maximum would.
-								l_H[i][k][0] += (float)(unknownLeverage.gHs[0][bb] * unknownLeverage.gHs[0][bb]);
-								l_nH[i][k][0] += (float)(unknownLeverage.nHs[0][bb] * unknownLeverage.nHs[0][bb]);
+								l_H[i][k][0] += (float)(unknownLeverage.gHs[0][factor] * unknownLeverage.gHs[0][factor]);
+								l_nH[i][k][0] += (float)(unknownLeverage.nHs[0][factor] * unknownLeverage.nHs[0][factor]);
 							}
 							l_H[i][k][0] = (float)Math.Sqrt(l_H[i][k][0] / (float)(StopFactor[k] - StartFactor[k] + 1));
 							l_nH[i][k][0] = (float)Math.Sqrt(l_nH[i][k][0] / (float)(StopFactor[k] - StartFactor[k] + 1));
 							l_Neighbor[i][k][0] = neighbours[0].Name;
-							for (int bc = 0; bc < StopFactor[k]; bc++)
+							for (int factor = 0; factor < StopFactor[k]; factor++)
 							{
 								if (debug)
 								{
-									Console.Out.WriteLine(l_erg[i][k][bc].ToString("F4") + "\t" + unknownLeverage.gHs[0][bc].ToString("F2"));
+									Console.Out.WriteLine(l_erg[i][k][factor].ToString("F4") + "\t" + unknownLeverage.gHs[0][factor].ToString("F2"));
 								}
 							}
 							if (debug)
@@ -785,17 +785,17 @@ namespace Alligator
 							// Math.Sqrt(meanSquaredError) is the SEC shown in the report and the scale for
 							// the t test below.
 							meanSquaredError /= (double)(FStopFactor[k] - FStartFactor[k] + 1);
-							for (int bd = 0; bd < inputs.GetLength(0); bd++)
+							for (int row = 0; row < inputs.GetLength(0); row++)
 							{
 								double fittedSum = 0.0;
-								for (int be = FStartFactor[k] - 1; be < FStopFactor[k]; be++)
+								for (int factor = FStartFactor[k] - 1; factor < FStopFactor[k]; factor++)
 								{
-									fittedSum += fittedByFactor[bd][be];
+									fittedSum += fittedByFactor[row][factor];
 								}
-								neighbours.ElementAt(bd).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + labMean;
-								neighbours.ElementAt(bd).gH = neighbourLeverage.gHs[bd][FStartFactor[k] - 1];
+								neighbours.ElementAt(row).Pre = fittedSum / (FStopFactor[k] - FStartFactor[k] + 1) + labMean;
+								neighbours.ElementAt(row).gH = neighbourLeverage.gHs[row][FStartFactor[k] - 1];
 							}
-							if (ao < OutlierPasses[k])
+							if (pass < OutlierPasses[k])
 							{
 								for (int neighbour = 0; neighbour < sampleCount; neighbour++)
 								{
@@ -823,12 +823,12 @@ namespace Alligator
 									if (b_DetailedLOCALOutput)
 									{
 										// Outlier rows are placed below the selected list. removedCount
-										// and ao push each pass's block down past the earlier
+										// and pass push each pass's block down past the earlier
 										// ones.
-										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + ao, i * 5 + 1).Value = neighbours.ElementAt(outlierPosition - 1).Name;
-										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + ao, i * 5 + 2).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).Out, 3);
-										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + ao, i * 5 + 3).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).Out - neighbours.ElementAt(outlierPosition - 1).Pre, 3);
-										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + ao, i * 5 + 4).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).gH, 2);
+										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + pass, i * 5 + 1).Value = neighbours.ElementAt(outlierPosition - 1).Name;
+										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + pass, i * 5 + 2).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).Out, 3);
+										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + pass, i * 5 + 3).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).Out - neighbours.ElementAt(outlierPosition - 1).Pre, 3);
+										sheet.Cell(outlier + 17 + NoSamples[k] + removedCount + pass, i * 5 + 4).Value = Math.Round(neighbours.ElementAt(outlierPosition - 1).gH, 2);
 									}
 									neighbours.RemoveAt(outlierPosition - 1);
 									if (b_DetailedLOCALOutput)
@@ -846,16 +846,16 @@ namespace Alligator
 								sheet.Cell(9 + NoSamples[k], i * 5 + 2).Value = "Outl Pass";
 								sheet.Cell(9 + NoSamples[k], i * 5 + 3).Value = "SEC";
 								sheet.Cell(9 + NoSamples[k], i * 5 + 4).Value = "no.";
-								sheet.Cell(10 + ao + NoSamples[k], i * 5 + 2).Value = ao + 1;
-								sheet.Cell(10 + ao + NoSamples[k], i * 5 + 3).Value = Math.Round(Math.Sqrt(meanSquaredError), 3);
-								sheet.Cell(10 + ao + NoSamples[k], i * 5 + 4).Value = outlierIndices.Count;
+								sheet.Cell(10 + pass + NoSamples[k], i * 5 + 2).Value = pass + 1;
+								sheet.Cell(10 + pass + NoSamples[k], i * 5 + 3).Value = Math.Round(Math.Sqrt(meanSquaredError), 3);
+								sheet.Cell(10 + pass + NoSamples[k], i * 5 + 4).Value = outlierIndices.Count;
 							}
 							if (!outlierFound)
 							{
 								if (b_DetailedLOCALOutput)
 								{
-									sheet.Cell(10 + ao + NoSamples[k], i * 5 + 2).Value = "final";
-									sheet.Cell(10 + ao + NoSamples[k] + 1, i * 5 + 4).Value = sampleCount;
+									sheet.Cell(10 + pass + NoSamples[k], i * 5 + 2).Value = "final";
+									sheet.Cell(10 + pass + NoSamples[k] + 1, i * 5 + 4).Value = sampleCount;
 									sheet.Cell(17 + NoSamples[k] + 20, i * 5 + 2).Value = "Factor: ";
 									sheet.Cell(17 + NoSamples[k] + 20, i * 5 + 3).Value = "Pred: ";
 									sheet.Cell(17 + NoSamples[k] + 20, i * 5 + 4).Value = "gH: ";
