@@ -1109,12 +1109,12 @@ namespace Alligator
                         specttemp = this.detrend(spec, nw);
                         spec = specttemp;
                     }
-                    else if (scatt == 4)
+                    else if (scatt == (int)ScatterType.MSC)
                     {
                         specttemp = this.msc(spec, mscmeanm, nw);
                         spec = specttemp;
                     }
-                    else if (scatt == 5)
+                    else if (scatt == (int)ScatterType.EMSC)
                     {
                         specttemp = this.emsc(spec, mscmeanm, emscmeanm, nw);
                         spec = specttemp;
