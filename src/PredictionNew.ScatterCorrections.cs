@@ -210,7 +210,7 @@ namespace Alligator
     X = X + (Xmean - spect[iw]) * (Xmean - spect[iw]);
     X = Math.Sqrt(X / (wave - 1));
     for (int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)((float)spect[iw] / X);
+    spect[iw] = (float)(spect[iw] / X);
     return spect;
     }
     /// <summary>
@@ -233,7 +233,7 @@ namespace Alligator
     }
     X = Math.Sqrt(X / (wave - 1));
     for(int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)(((float)spect[iw] - Xmean) / X);
+    spect[iw] = (float)((spect[iw] - Xmean) / X);
     return spect;
     }
     /// <summary>
@@ -287,7 +287,7 @@ namespace Alligator
     }
     a0 = a0 / xnew;
     for (int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)a1[iw] - (float)Xsq[iw] * ((float)a0);
+    spect[iw] = (float)a1[iw] - Xsq[iw] * ((float)a0);
 
     return spect;
     }
@@ -352,7 +352,7 @@ namespace Alligator
     }
     SQSUM = Math.Sqrt(SQSUM);
     for (int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)(((float)spect[iw] - Xmean) / SQSUM);
+    spect[iw] = (float)((spect[iw] - Xmean) / SQSUM);
     return spect;
     }
     /// <summary>
@@ -362,7 +362,7 @@ namespace Alligator
     public float[] autoscale(float[] spect, float[] Xmean, float[] Xsd, int wave)
     {
     for(int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)(((float)spect[iw] - Xmean[iw]) / Xsd[iw]);
+    spect[iw] = (float)((spect[iw] - Xmean[iw]) / Xsd[iw]);
     return spect;
     }
     /// <summary>
@@ -426,7 +426,7 @@ namespace Alligator
     }
     X = Math.Sqrt(X / (wave - 1));
     for (int iw = 0; iw < wave; iw++)
-    spect[iw] = (float)(((float)spect[iw] - Xmean) / X);
+    spect[iw] = (float)((spect[iw] - Xmean) / X);
     return spect;
     }
     /// <summary>
