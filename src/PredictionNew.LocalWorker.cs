@@ -574,21 +574,21 @@ namespace Alligator
 								}
 								serieOutputs[row][0] = 0.0;
 							}
-							HashSet<string> hashSet = new HashSet<string>();
+							HashSet<string> serieNames = new HashSet<string>();
 							for (int row = 0; row < serie.samples.Count; row++)
 							{
-								hashSet.Add(serie.samples[row].Name);
+								serieNames.Add(serie.samples[row].Name);
 							}
 							// Each repeat series is centred per sample name by subtracting that
 							// name's mean spectrum, so only within-sample variation remains. The
 							// targets serieOutputs are zero.
-							for (int nameIndex = 0; nameIndex < hashSet.Count; nameIndex++)
+							for (int nameIndex = 0; nameIndex < serieNames.Count; nameIndex++)
 							{
 								double[] nameMean = new double[reducedCount];
 								int nameCount = 0;
 								for (int row = 0; row < serieInputs.GetLength(0); row++)
 								{
-									if (hashSet.ElementAt(nameIndex) == serie.samples[row].Name)
+									if (serieNames.ElementAt(nameIndex) == serie.samples[row].Name)
 									{
 										for (int point = 0; point < reducedCount; point++)
 										{
@@ -603,7 +603,7 @@ namespace Alligator
 								}
 								for (int row = 0; row < serieInputs.GetLength(0); row++)
 								{
-									if (hashSet.ElementAt(nameIndex) == serie.samples[row].Name)
+									if (serieNames.ElementAt(nameIndex) == serie.samples[row].Name)
 									{
 										for (int point = 0; point < reducedCount; point++)
 										{
