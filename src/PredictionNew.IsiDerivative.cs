@@ -189,7 +189,7 @@ namespace Alligator
                             int end = last - postoffset;
                             for (int i = start; i <= end; i++)
                             {
-                                // Example: with differenced filled at indices 1 to 3 as {2, 4, 6} and
+                                // Example: with the differenced array filled at indices 1 to 3 as {2, 4, 6} and
                                 // wave = 5, width 3 writes only index 2, as (2 + 4 + 6) / 3 = 4.
                                 // Indices 1 and 3 would need the zero margins, so they are left at
                                 // 0.
